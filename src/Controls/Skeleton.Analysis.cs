@@ -1,12 +1,9 @@
 using System.Windows.Controls;
 namespace Profiler.Controls
 {
-    public class FunctionSearch : UserControl { }
     public class ProgressBar : UserControl { }
     public class FunctionList : UserControl { }
     public class TextBar : UserControl { }
-    public class DetailedFunctionView : UserControl { }
-    public class DetailedInstanceView : UserControl { }
     public class DrawCallSummary : UserControl { }
 }
 namespace Profiler
