@@ -1,0 +1,53 @@
+// Stand-in for the DynamicDataDisplay chart library: a filled rectangle over a data rectangle.
+using System.Windows;
+using System.Windows.Media;
+
+namespace Microsoft.Research.DynamicDataDisplay.Charts
+{
+    public class RectangleHighlight : ViewportShape
+    {
+        public static readonly DependencyProperty BoundsProperty = DependencyProperty.Register("Bounds", typeof(Rect), typeof(RectangleHighlight),
+            new FrameworkPropertyMetadata(Rect.Empty, FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty FillProperty = DependencyProperty.Register("Fill", typeof(Brush), typeof(RectangleHighlight),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+
+        /// <summary>
+        /// The rectangle in data coordinates.
+        /// </summary>
+        public Rect Bounds
+        {
+            get { return (Rect)GetValue(BoundsProperty); }
+            set { SetValue(BoundsProperty, value); }
+        }
+
+        public Brush Fill
+        {
+            get { return (Brush)GetValue(FillProperty); }
+            set { SetValue(FillProperty, value); }
+        }
+
+        internal override Brush GetFill()
+        {
+            return Fill;
+        }
+
+        /// <summary>
+        /// The part outside the plot area is cut off (with a margin for the stroke), so a very
+        /// tall data rectangle does not turn into huge screen coordinates.
+        /// </summary>
+        internal override Geometry GetScreenGeometry(CoordinateTransform transform, Rect plot)
+        {
+            Rect screen = Bounds.DataToScreen(transform);
+            Rect limit = plot;
+            limit.Inflate(StrokeThickness + 1, StrokeThickness + 1);
+            screen.Intersect(limit);
+            if (screen.IsEmpty)
+            {
+                return Geometry.Empty;
+            }
+            RectangleGeometry geometry = new RectangleGeometry(screen);
+            geometry.Freeze();
+            return geometry;
+        }
+    }
+}

@@ -1,0 +1,167 @@
+// Stand-in for the DynamicDataDisplay chart library: the common part of the graphs that plot the
+// points of a data source over the whole plot area.
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Research.DynamicDataDisplay.DataSources;
+
+namespace Microsoft.Research.DynamicDataDisplay
+{
+    public abstract class PointsGraphBase : Canvas, IPlotterElement
+    {
+        #region Fields
+        private PointDataSource dataSource;
+        private Rect contentBounds = Rect.Empty;
+        #endregion
+
+        protected PointsGraphBase()
+        {
+            Points = new List<MappedPoint>();
+        }
+
+        #region Properties
+        /// <summary>
+        /// Setting a source (or null) rereads the points.
+        /// </summary>
+        public PointDataSource DataSource
+        {
+            get { return dataSource; }
+            set
+            {
+                if (dataSource != null)
+                {
+                    dataSource.DataChanged -= DataSource_DataChanged;
+                }
+                dataSource = value;
+                if (dataSource != null)
+                {
+                    dataSource.DataChanged += DataSource_DataChanged;
+                }
+                OnDataChanged();
+            }
+        }
+
+        /// <summary>
+        /// The data bounds of the points, which the plotter fits to. The graph sets it each time
+        /// it reads points; an override may widen what it is given.
+        /// </summary>
+        public virtual Rect ContentBounds
+        {
+            get { return contentBounds; }
+            set
+            {
+                contentBounds = value;
+                if (Plotter != null)
+                {
+                    Plotter.OnContentBoundsChanged();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Stacking order among the plotter's children; lower is further back.
+        /// </summary>
+        public int ZIndex
+        {
+            get { return Panel.GetZIndex(this); }
+            set { Panel.SetZIndex(this, value); }
+        }
+
+        internal ChartPlotter Plotter { get; private set; }
+
+        /// <summary>
+        /// The points last read, with both coordinates mapped.
+        /// </summary>
+        internal List<MappedPoint> Points { get; private set; }
+        #endregion
+
+        #region Methods
+        /// <summary>
+        /// The plotter's transform; before the graph is on a plotter, the unit square over the
+        /// graph's own size.
+        /// </summary>
+        protected CoordinateTransform GetTransform()
+        {
+            if (Plotter != null)
+            {
+                return Plotter.Transform;
+            }
+            return new CoordinateTransform(new Rect(0, 0, 1, 1), new Rect(RenderSize));
+        }
+
+        /// <summary>
+        /// Rereads the points from the data source and draws them again.
+        /// </summary>
+        protected void OnDataChanged()
+        {
+            Points = (dataSource != null)
+                ? dataSource.GetPoints().Where(point => point.HasX && point.HasY).ToList()
+                : new List<MappedPoint>();
+
+            if (Points.Count > 0)
+            {
+                Rect bounds = Rect.Empty;
+                foreach (MappedPoint point in Points)
+                {
+                    bounds.Union(point.Position);
+                }
+                ContentBounds = bounds;
+            }
+            else if (!contentBounds.IsEmpty)
+            {
+                // With no points there is nothing to widen, so the override is not asked.
+                contentBounds = Rect.Empty;
+                if (Plotter != null)
+                {
+                    Plotter.OnContentBoundsChanged();
+                }
+            }
+            OnPointsChanged();
+        }
+
+        internal virtual void OnPointsChanged()
+        {
+            InvalidateVisual();
+        }
+
+        internal virtual void OnTransformChanged()
+        {
+            InvalidateVisual();
+        }
+        #endregion
+
+        #region IPlotterElement
+        void IPlotterElement.OnPlotterAttached(ChartPlotter plotter)
+        {
+            Plotter = plotter;
+            OnTransformChanged();
+        }
+
+        void IPlotterElement.OnPlotterDetached()
+        {
+            Plotter = null;
+        }
+
+        void IPlotterElement.OnViewportChanged()
+        {
+            OnTransformChanged();
+        }
+
+        Rect IPlotterElement.GetArrangeRect(Size plotSize)
+        {
+            return new Rect(plotSize);
+        }
+
+        Rect IPlotterElement.DataBounds
+        {
+            get { return ContentBounds; }
+        }
+        #endregion
+
+        private void DataSource_DataChanged(object sender, System.EventArgs e)
+        {
+            OnDataChanged();
+        }
+    }
+}

@@ -1,0 +1,24 @@
+// Stand-in for the maker's Direct3D view (a renderer): the device manager, which here only tells
+// how the view's picture reaches the screen.
+namespace RSG.Editor.Controls.Direct3D.View
+{
+    public class Direct3DManager
+    {
+        /// <summary>
+        /// DirectSurface presents straight to a window surface; Composited hands the picture to
+        /// WPF's composition, which is what this stand-in does.
+        /// </summary>
+        public enum IntegrationMode
+        {
+            DirectSurface,
+            Composited
+        }
+
+        internal Direct3DManager(IntegrationMode mode)
+        {
+            Mode = mode;
+        }
+
+        public IntegrationMode Mode { get; private set; }
+    }
+}
