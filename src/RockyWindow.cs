@@ -318,14 +318,14 @@ namespace Profiler
 			// Get camera position from last frame
 			if (group.Frames.Count > 0)
 			{
-				TagVec3 position = Tag.Find<TagVec3>(group.Frames.Last().Tags, "Camera Position");
+				TagVec3 position = Data.Tag.Find<TagVec3>(group.Frames.Last().Tags, "Camera Position");
 				if (position != null)
 				{
 					bug.Position = position.Value;
 				}
 
 				// Get mission name
-				Tag missionTag = Tag.Find<Tag>(group.Frames.Last().Tags, MissionNamePattern);
+				Data.Tag missionTag = Data.Tag.Find<Data.Tag>(group.Frames.Last().Tags, MissionNamePattern);
 				if (missionTag != null)
 				{
 					// Takes everything after the first occurrence of the pattern. For example,

@@ -14,7 +14,45 @@ namespace Profiler.Data
     {
         public ThreadDescription Description { get; set; }
         public List<EventFrame> Events { get; private set; } = new List<EventFrame>();
-        public CallstackPack Callstacks { get; set; }
+
+        /// <summary>
+        /// The group the thread belongs to; null for the cores of the cores view.
+        /// </summary>
+        public FrameGroup Group { get; set; }
+
+        CallstackPack callstacks;
+        List<CallstackPack> pendingCallstacks = new List<CallstackPack>();
+
+        /// <summary>
+        /// The thread's callstacks, ordered by time. The packs that arrived are decoded and merged
+        /// on first access, like each pack decodes itself on first access.
+        /// </summary>
+        public CallstackPack Callstacks
+        {
+            get
+            {
+                if (callstacks == null)
+                {
+                    callstacks = new CallstackPack(Group, Description.ThreadIndex);
+                }
+                if (pendingCallstacks.Count > 0)
+                {
+                    pendingCallstacks.ForEach(pack => callstacks.Callstacks.AddRange(pack.Callstacks));
+                    pendingCallstacks.Clear();
+                    callstacks.Callstacks.Sort();
+                }
+                return callstacks;
+            }
+            set
+            {
+                callstacks = value;
+            }
+        }
+
+        public void AddCallstacks(CallstackPack pack)
+        {
+            pendingCallstacks.Add(pack);
+        }
         public TagsPack Tags { get; private set; } = new TagsPack();
         public List<HWEvent> HWEvents { get; private set; } = new List<HWEvent>();
         public List<ResourceEntry> Resources { get; private set; } = new List<ResourceEntry>();
@@ -301,7 +339,7 @@ namespace Profiler.Data
                     Board.ReadThreads(response);
                     for (int i = Threads.Count; i < Board.Threads.Count; ++i)
                     {
-                        Threads.Add(new ThreadData() { Description = Board.Threads[i], Callstacks = new CallstackPack(this, i) });
+                        Threads.Add(new ThreadData() { Description = Board.Threads[i], Group = this });
                     }
                     break;
                 case ResponseType.FrameDescriptionBoard:
@@ -322,9 +360,7 @@ namespace Profiler.Data
                     break;
                 case ResponseType.CallstackPack:
                     CallstackPack pack = new CallstackPack(response, this);
-                    ThreadData thread = Threads[pack.ThreadIndex];
-                    thread.Callstacks.Callstacks.AddRange(pack.Callstacks);
-                    thread.Callstacks.Callstacks.Sort();
+                    Threads[pack.ThreadIndex].AddCallstacks(pack);
                     break;
                 case ResponseType.HWEventsDescriptionBoard:
                     HWEventsBoard.Clear();

@@ -1,0 +1,165 @@
+// Stand-in for the maker's RSG.Editor.Controls library: the base of the framework's WPF
+// applications. It runs the application, shows the main window the derived class makes, logs
+// unhandled errors to the application log and answers service requests.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Threading;
+using RSG.Base;
+using RSG.Base.Logging;
+using RSG.Editor.Controls.Themes;
+
+namespace RSG.Editor.Controls
+{
+    public abstract class RsBasicApplication : Application, ITypedServiceProvider, IBasicApplicationInfoProvider
+    {
+        private IBugstarInfoProvider defaultBugstarInfo;
+
+        /// <summary>
+        /// Puts the theme brushes into the application's resources and makes closing the main
+        /// window end the application.
+        /// </summary>
+        protected RsBasicApplication()
+        {
+            Resources.MergedDictionaries.Add(ThemeBrushes.CreateDictionary());
+            ShutdownMode = ShutdownMode.OnMainWindowClose;
+            DispatcherUnhandledException += OnDispatcherUnhandledException;
+        }
+
+        /// <summary>
+        /// Who to contact about problems with the application; named in the error message shown
+        /// when the application fails.
+        /// </summary>
+        public virtual string AuthorEmailAddress
+        {
+            get { return String.Empty; }
+        }
+
+        /// <summary>
+        /// The folder the application was started from, without a trailing separator.
+        /// </summary>
+        public string ApplicationDirectory
+        {
+            get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar); }
+        }
+
+        /// <summary>
+        /// The application's name for files and settings: the entry assembly's name (e.g.
+        /// "Profiler"), or the process name when there is no entry assembly.
+        /// </summary>
+        public string UniqueName
+        {
+            get
+            {
+                Assembly entry = Assembly.GetEntryAssembly();
+                if (entry != null)
+                {
+                    return entry.GetName().Name;
+                }
+                using (Process process = Process.GetCurrentProcess())
+                {
+                    return process.ProcessName;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The entry assembly's product name ([AssemblyProduct]), or UniqueName when it has none.
+        /// </summary>
+        public string ProductName
+        {
+            get
+            {
+                Assembly entry = Assembly.GetEntryAssembly();
+                AssemblyProductAttribute product = (entry != null) ? entry.GetCustomAttribute<AssemblyProductAttribute>() : null;
+                return (product != null && !String.IsNullOrWhiteSpace(product.Product)) ? product.Product : UniqueName;
+            }
+        }
+
+        /// <summary>
+        /// Makes the application's main window; called once the application has started.
+        /// </summary>
+        protected abstract Window CreateMainWindow();
+
+        /// <summary>
+        /// Runs the application in the given mode until it shuts down and returns its exit code.
+        /// Must be called on an STA thread, once.
+        /// </summary>
+        public static int OnEntry(RsBasicApplication app, ApplicationMode mode)
+        {
+            if (app == null)
+            {
+                throw new ArgumentNullException(nameof(app));
+            }
+            if (mode != ApplicationMode.Gui)
+            {
+                throw new ArgumentOutOfRangeException(nameof(mode));
+            }
+            LogFactory.ApplicationLog.Message(String.Format("{0} starting from {1}.", app.ProductName, app.ApplicationDirectory));
+            return app.Run();
+        }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            Window window = CreateMainWindow();
+            if (window == null)
+            {
+                LogFactory.ApplicationLog.Warning("The application made no main window and shuts down.");
+                Shutdown();
+                return;
+            }
+            MainWindow = window;
+            window.Show();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            LogFactory.ApplicationLog.Message(String.Format("{0} exiting with code {1}.", ProductName, e.ApplicationExitCode));
+            LogFactory.FlushApplicationLog();
+            base.OnExit(e);
+        }
+
+        /// <summary>
+        /// Answers IBugstarInfoProvider with defaults that have no settings behind them, and any
+        /// type the application itself is (IBasicApplicationInfoProvider, ITypedServiceProvider,
+        /// ...) with the application. Other services are null.
+        /// </summary>
+        public virtual object GetService(Type serviceType)
+        {
+            if (serviceType == null)
+            {
+                throw new ArgumentNullException(nameof(serviceType));
+            }
+            if (serviceType == typeof(IBugstarInfoProvider))
+            {
+                if (defaultBugstarInfo == null)
+                {
+                    defaultBugstarInfo = new BugstarInfoProvider(null, null);
+                }
+                return defaultBugstarInfo;
+            }
+            if (serviceType.IsInstanceOfType(this))
+            {
+                return this;
+            }
+            return null;
+        }
+
+        public T GetService<T>() where T : class
+        {
+            return GetService(typeof(T)) as T;
+        }
+
+        private void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+            LogFactory.ApplicationLog.ToolException(e.Exception, "Unhandled exception; the application will close.");
+            LogFactory.FlushApplicationLog();
+            string contact = String.IsNullOrEmpty(AuthorEmailAddress) ? String.Empty : String.Format("\n\nPlease report it to {0}.", AuthorEmailAddress);
+            RsMessageBox.Show(String.Format("{0} has stopped because of an error:\n\n{1}\n\nThe details are in the log:\n{2}{3}",
+                ProductName, e.Exception.Message, LogFactory.ApplicationLogFilename, contact), ProductName);
+        }
+    }
+}

@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Profiler.Data;
+using Profiler.Network;
+using RSG.Transport;
+using Xunit;
+
+namespace Profiler.Tests
+{
+    /// <summary>
+    /// The network client against the game stand-in (stubs/GameStandIn) on loopback.
+    /// </summary>
+    public class NetworkTests
+    {
+        const int WaitMilliseconds = 10000;
+
+        [Fact]
+        public void CaptureFromTheGameHoldsTheThreadsDescriptionsAndFramesItSent()
+        {
+            GameStandIn.Server game = new GameStandIn.Server();
+            Client client = new Client(IPAddress.Loopback, game.Start(0));
+            try
+            {
+                List<DataResponse> responses = new List<DataResponse>();
+                int eventFrames = 0;
+                ManualResetEvent framesArrived = new ManualResetEvent(false);
+                ManualResetEvent captureEnded = new ManualResetEvent(false);
+                client.ResponseReceived += response =>
+                {
+                    lock (responses)
+                    {
+                        responses.Add(response);
+                        // Three threads: nine EventFrames are three frames.
+                        if (response.ResponseType == (ushort)ResponseType.EventFrame && ++eventFrames == 9)
+                        {
+                            framesArrived.Set();
+                        }
+                    }
+                    if (response.ResponseType == (ushort)ResponseType.NullFrame)
+                    {
+                        captureEnded.Set();
+                    }
+                };
+
+                Assert.True(client.Connect(), client.LastError);
+                Assert.True(client.StartCapture());
+                Assert.True(framesArrived.WaitOne(WaitMilliseconds), "no frames");
+                Assert.True(client.StopCapture());
+                Assert.True(captureEnded.WaitOne(WaitMilliseconds), "no end of capture");
+
+                FrameCollection frames = new FrameCollection();
+                lock (responses)
+                {
+                    responses.ForEach(frames.Add);
+                }
+
+                FrameGroup group = Assert.Single(frames.Groups);
+                Assert.Equal(new[] { "Main Thread", "Render Thread", "Worker Thread 0" }, group.Board.Threads.Select(t => t.Name));
+                Assert.Equal(new[] { "Game", "Rendering", "CPU Frame", "Update", "Physics", "AI", "Render Frame", "Draw", "Animation", "Skinning" },
+                             group.Board.Board.Select(d => d.Name));
+
+                int frameCount = group.Threads[0].Events.Count;
+                Assert.True(frameCount >= 3, "frames: " + frameCount);
+                Assert.All(group.Threads, thread => Assert.Equal(frameCount, thread.Events.Count));
+                Assert.Equal(new[] { "CPU Frame", "Update", "Physics", "AI" }, group.Threads[0].Events[0].Entries.Select(e => e.Description.Name));
+                Assert.Equal(new[] { "Render Frame", "Draw", "Draw", "Draw" }, group.Threads[1].Events[0].Entries.Select(e => e.Description.Name));
+                Assert.Equal(new[] { "Animation", "Skinning", "Skinning" }, group.Threads[2].Events[0].Entries.Select(e => e.Description.Name));
+            }
+            finally
+            {
+                client.Close();
+                game.Stop();
+            }
+        }
+
+        [Theory]
+        [InlineData(7u)]
+        [InlineData(30u)]
+        public async Task HandshakeWithAnUnsupportedProtocolVersionIsRefused(uint version)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                // The "game" sends its handshake, then waits to see the profiler hang up.
+                Task<int> game = Task.Run(() =>
+                {
+                    using (TcpClient connection = listener.AcceptTcpClient())
+                    {
+                        NetworkStream stream = connection.GetStream();
+                        new DataResponse(NetworkProtocol.ROCKY_PROFILER_APPLICATION_ID, (ushort)ResponseType.Handshake, version, null).Serialize(stream);
+                        stream.ReadTimeout = WaitMilliseconds;
+                        return stream.Read(new byte[1], 0, 1);
+                    }
+                });
+                Client client = new Client(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+
+                Assert.False(client.Connect());
+                Assert.False(client.IsConnected);
+                Assert.Equal(0, await game);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+    }
+}
