@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using Profiler.Controls;
+using Profiler.Data;
 using RSG.Editor.Extensions;
 
 namespace Profiler
@@ -20,7 +21,35 @@ namespace Profiler
         public CategoryView()
         {
             InitializeComponent();
+            DataContextChanged += CategoryView_DataContextChanged;
+        }
 
+        /// <summary>
+        /// Splits the chart lines of the DataContext by their group: one bar per group, as wide
+        /// as its share of the lines' average time, in the group's colour.
+        /// </summary>
+        private void CategoryView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            List<CategoryCost> costs = new List<CategoryCost>();
+            IEnumerable<ChartLine> lines = DataContext as IEnumerable<ChartLine>;
+            if (lines != null)
+            {
+                foreach (var group in lines.GroupBy(line => line.GroupID))
+                {
+                    EventDescription category = group.Key as EventDescription;
+                    CategoryCost cost = new CategoryCost()
+                    {
+                        ColorBrush = (category != null ? category.ForceBrush : group.First().ColorBrush) as SolidColorBrush ?? Brushes.Gray,
+                        Duration = group.Sum(line => line.AverageTime)
+                    };
+                    cost.Functions.AddRange(group.Select(line => new WeakReference<ChartLine>(line)));
+                    costs.Add(cost);
+                }
+                double total = costs.Sum(cost => cost.Duration);
+                costs.ForEach(cost => cost.Ratio = total > 0.0 ? cost.Duration / total : 0.0);
+                costs.Sort();
+            }
+            Categories.ItemsSource = costs;
         }
     }
 

@@ -19,7 +19,6 @@ using System.Web.Script.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using RSG.Base.Extensions;
-using RSG.Rocky;
 using Profiler.Controls;
 using System.Text.RegularExpressions;
 using Profiler.Data;
@@ -123,6 +122,7 @@ namespace Profiler
             // window, and the subscription would otherwise keep the window reachable.
             group.Board.FilteredTags.CollectionChanged += FilteredTags_CollectionChanged;
             ApplyTagFilter();
+            FilteredTagsList.DataContext = group.Board.FilteredTags;
 
             ToolBarTray.ItemsSource = BugstarToolBarCollection;
             this.Loaded += FrameSearch_Loaded;

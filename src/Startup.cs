@@ -1,6 +1,9 @@
 using Ionic.Zlib;
 using Microsoft.Win32;
 using RSG.Base.OS;
+using RSG.Editor;
+using RSG.Editor.Controls;
+using RSG.Rocky;
 using RSG.Rocky.Native;
 using System;
 using System.Diagnostics;

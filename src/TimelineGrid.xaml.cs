@@ -1,14 +1,11 @@
 using Profiler.Controls;
 using Profiler.Data;
 using Profiler.NetworkBandwidth;
-using RockyTelemetry;
-using RSG.Configuration.Bugstar;
 using RSG.Editor.Controls;
 using RSG.Editor.Controls.Direct3D.View;
 using RSG.Editor.Controls.Direct3D.ViewModel;
 using RSG.Editor.Controls.Themes;
 using RSG.Math.Extensions;
-using RSG.Network;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -101,10 +98,10 @@ namespace Profiler
             }
             public bool IsCallstackActive(CallstackType type)
             {
-                // Unknown is skipped when the filters are built, so a filter's index is its enum
-                // value minus one. This holds only while Unknown is 0 and the other values run on
+                // None is skipped when the filters are built, so a filter's index is its enum
+                // value minus one. This holds only while None is 0 and the other values run on
                 // from 1 without gaps.
-                return type == CallstackType.Unknown ? false : Parent.CallstackFilters[(int)type - 1].IsActive;
+                return type == CallstackType.None ? false : Parent.CallstackFilters[(int)type - 1].IsActive;
             }
             public bool ShowAllSwitchContexts
             {
@@ -1369,7 +1366,7 @@ namespace Profiler
             foreach (CallstackType callType in Enum.GetValues(typeof(CallstackType)))
             {
                 //VOID:0
-                if (callType == CallstackType.Unknown)
+                if (callType == CallstackType.None)
                 {
                     continue;
                 }

@@ -59,15 +59,15 @@ namespace Profiler.Tests
                 }
 
                 FrameGroup group = Assert.Single(frames.Groups);
-                Assert.Equal(new[] { "Main Thread", "Render Thread", "Worker Thread 0" }, group.Board.Threads.Select(t => t.Name));
-                Assert.Equal(new[] { "Game", "Rendering", "CPU Frame", "Update", "Physics", "AI", "Render Frame", "Draw", "Animation", "Skinning" },
+                Assert.Equal(new[] { "MainThread", "Subrender Thread", "Dependency 0" }, group.Board.Threads.Select(t => t.Name));
+                Assert.Equal(new[] { "AI", "Physics", "Rendering", "CPU Frame", "Update", "Physics Step", "AI Update", "Render Frame", "Draw", "Animation", "Skinning" },
                              group.Board.Board.Select(d => d.Name));
 
                 int frameCount = group.Threads[0].Events.Count;
                 Assert.True(frameCount >= 3, "frames: " + frameCount);
                 Assert.All(group.Threads, thread => Assert.Equal(frameCount, thread.Events.Count));
-                Assert.Equal(new[] { "CPU Frame", "Update", "Physics", "AI" }, group.Threads[0].Events[0].Entries.Select(e => e.Description.Name));
-                Assert.Equal(new[] { "Render Frame", "Draw", "Draw", "Draw" }, group.Threads[1].Events[0].Entries.Select(e => e.Description.Name));
+                Assert.Equal(new[] { "CPU Frame", "Update", "Physics", "Physics Step", "AI", "AI Update" }, group.Threads[0].Events[0].Entries.Select(e => e.Description.Name));
+                Assert.Equal(new[] { "Render Frame", "Rendering", "Draw", "Draw", "Draw" }, group.Threads[1].Events[0].Entries.Select(e => e.Description.Name));
                 Assert.Equal(new[] { "Animation", "Skinning", "Skinning" }, group.Threads[2].Events[0].Entries.Select(e => e.Description.Name));
             }
             finally

@@ -7,9 +7,10 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-
 using RSG.Transport;
+
 using Profiler.Data;
+using Profiler.Network;
 
 namespace Profiler.Controls
 {
@@ -45,8 +46,8 @@ namespace Profiler.Controls
 
 			MapContainer.Child = map.Chart;
 
-			DrawCallsEntryGrid.SetDefaultSorting ( ListSortDirection.Descending );
-			DrawCallsDataGrid.SetDefaultSorting ( ListSortDirection.Descending );
+			Utils.SetDefaultSorting ( DrawCallsEntryGrid, ListSortDirection.Descending );
+			Utils.SetDefaultSorting ( DrawCallsDataGrid, ListSortDirection.Descending );
 
 			// filter panel setup
 			InitFilters ();
@@ -200,7 +201,7 @@ namespace Profiler.Controls
 			// Description stays null, so the title below falls back to the row count.
 			if ( DrawCallsEntryGrid.SelectedItems.Count > 1 )
 			{
-				SelectedEntry = new DrawCallEntry ();
+				SelectedEntry = new DrawCallEntry ( null );
 
 				foreach ( var item in DrawCallsEntryGrid.SelectedItems )
 				{

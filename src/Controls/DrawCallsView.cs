@@ -5,13 +5,11 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.ComponentModel;
 using Profiler.Data;
+    using WindowsColour = System.Windows.Media.Color;
 
 
 namespace Profiler.Controls
 {
-    using WindowsColour = System.Windows.Media.Color;
-    using Colour = LORVIVIO.Base.Colour;
-
     /// <summary>
     /// Groups the draw calls recorded under one tag description. The draw-call and entity counts
     /// are read from the collections, so only the primitive total is kept as a running sum.

@@ -12,14 +12,13 @@ namespace Profiler.Data
     /// A named, timed function or scope of the game. Colours are kept as ARGB so that the class
     /// holds no WPF field.
     /// </summary>
-    public class EventDescription
+    public class EventDescription : IComparable<EventDescription>
     {
         public string Name { get; set; }
         public string Path { get; set; }
         public int Line { get; set; }
         public int Index { get; set; }
         public uint ColorArgb { get; set; }
-        public bool IsCategory { get; set; }
         public EventDescription Category { get; set; }
 
         /// <summary>
@@ -65,6 +64,19 @@ namespace Profiler.Data
         {
             return FullName;
         }
+
+        public int CompareTo(EventDescription other)
+        {
+            return string.CompareOrdinal(FullName, other.FullName);
+        }
+    }
+
+    /// <summary>
+    /// A description that groups others: its functions name it as their Category, and budgets are
+    /// set per category.
+    /// </summary>
+    public class CategoryDescription : EventDescription
+    {
     }
 
     /// <summary>
@@ -261,16 +273,18 @@ namespace Profiler.Data
             List<int> categories = new List<int>(count);
             for (int i = 0; i < count; ++i)
             {
-                EventDescription description = new EventDescription()
-                {
-                    Name = reader.ReadString(),
-                    Path = reader.ReadString(),
-                    Line = reader.ReadInt32(),
-                    ColorArgb = reader.ReadUInt32(),
-                    Index = i,
-                };
+                string name = reader.ReadString();
+                string path = reader.ReadString();
+                int line = reader.ReadInt32();
+                uint color = reader.ReadUInt32();
                 categories.Add(reader.ReadInt32());
-                description.IsCategory = (reader.ReadByte() & 1) != 0;
+                bool isCategory = (reader.ReadByte() & 1) != 0;
+                EventDescription description = isCategory ? new CategoryDescription() : new EventDescription();
+                description.Name = name;
+                description.Path = path;
+                description.Line = line;
+                description.ColorArgb = color;
+                description.Index = i;
                 Board.Add(description);
             }
             for (int i = 0; i < count; ++i)

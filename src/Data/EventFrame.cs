@@ -369,7 +369,7 @@ namespace Profiler.Data
                 EventDescription description = group.Board.Board[reader.ReadInt32()];
                 Entry entry = new Entry(description, reader.ReadInt64(), reader.ReadInt64()) { ThreadIndex = frame.Header.ThreadIndex };
                 frame.Entries.Add(entry);
-                if (description.IsCategory)
+                if (description is CategoryDescription)
                 {
                     frame.Categories.Add(entry);
                 }

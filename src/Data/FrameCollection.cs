@@ -29,7 +29,7 @@ namespace Profiler.Data
 
         /// <summary>
         /// Reads one response into the current group. A description board that arrives after
-        /// frames starts a new group, a NullFrame ends the group, and a handshake or a type this
+        /// frames, or a second board of the same kind, starts a new group, a NullFrame ends the group, and a handshake or a type this
         /// program does not read is skipped. A truncated response throws EndOfStreamException.
         /// </summary>
         public void Add(DataResponse response)
@@ -47,7 +47,7 @@ namespace Profiler.Data
                     return;
                 case ResponseType.ThreadDescriptionBoard:
                 case ResponseType.FrameDescriptionBoard:
-                    if (CurrentGroup != null && CurrentGroup.Range.IsValid)
+                    if (CurrentGroup != null && (CurrentGroup.Range.IsValid || CurrentGroup.Responses.Exists(r => r.ResponseType == response.ResponseType)))
                     {
                         CurrentGroup = null;
                     }

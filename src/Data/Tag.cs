@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Numerics;
 using System.Text.RegularExpressions;
-using RSG.Transport;
 
 namespace Profiler.Data
 {
@@ -35,7 +34,7 @@ namespace Profiler.Data
         }
 
         /// <summary>
-        /// The first tag of type T whose full name starts with name, or null.
+        /// The first tag of type T whose full name holds name, or null.
         /// </summary>
         public static T Find<T>(List<Tag> tags, string name) where T : Tag
         {
@@ -48,7 +47,7 @@ namespace Profiler.Data
             foreach (Tag tag in tags)
             {
                 T typed = tag as T;
-                if (typed != null && typed.FullName.StartsWith(name, StringComparison.Ordinal))
+                if (typed != null && typed.FullName.IndexOf(name, StringComparison.Ordinal) != -1)
                 {
                     result.Add(typed);
                 }

@@ -114,8 +114,8 @@ namespace Profiler.NetworkBandwidth
         /// </summary>
         public double InPercentBits { get { return (m_Parent != null) ? ((double)BitsIn / (double)m_Parent.BitsIn) : 1.0; } }
         public double OutPercentBits { get { return (m_Parent != null) ? ((double)BitsOut / (double)m_Parent.BitsOut) : 1.0; } }
-        public uint CurrentBits { get { return (m_ViewModel.BandwidthType == BandwidthType.Out) ? BitsOut : BitsIn; } }
-        public double CurrentPercentBits { get { return (m_ViewModel.BandwidthType == BandwidthType.Out) ? OutPercentBits : InPercentBits; } }
+        public uint CurrentBits { get { return (m_ViewModel.BandwidthType == EBandwidthType.Out) ? BitsOut : BitsIn; } }
+        public double CurrentPercentBits { get { return (m_ViewModel.BandwidthType == EBandwidthType.Out) ? OutPercentBits : InPercentBits; } }
         #endregion
 
         public NBHierarchyItemViewModel(NBViewModel viewModel, int frameStart, int frameEnd)

@@ -19,7 +19,9 @@ namespace Profiler.NetworkBandwidth
     public class NBRecorderItem
     {
         public string Name { get; private set; }
-        public Color Color { get; private set; }
+        // Boxed, not a Color field, so the class loads without WPF (FrameGroup's NBData lists it).
+        public Color Color { get { return (Color)m_Color; } }
+        private readonly object m_Color;
         public NBCategoryItem Category { get; set; }
         public List<uint> BitsIn { get; private set; } = new List<uint>();
         public List<uint> BitsOut { get; private set; } = new List<uint>();
@@ -29,7 +31,7 @@ namespace Profiler.NetworkBandwidth
         public NBRecorderItem(string name, Color color)
         {
             Name = name;
-            Color = color;
+            m_Color = color;
         }
     }
 }

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows.Media;
 
 
-using RSG.Text.Command;
 using RSG.Base.Logging;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -90,17 +89,17 @@ namespace Profiler.NetworkBandwidth
 
         public int CurrentTagsCount
         {
-            get { return (m_ViewModel.BandwidthType == eBandwidthType.In) ? InTagsCount : OutTagsCount; }
+            get { return (m_ViewModel.BandwidthType == EBandwidthType.In) ? InTagsCount : OutTagsCount; }
         }
 
         public tNBRecorderTag[] CurrentTags
         {
-            get { return (m_ViewModel.BandwidthType == eBandwidthType.In) ? InTags : OutTags; }
+            get { return (m_ViewModel.BandwidthType == EBandwidthType.In) ? InTags : OutTags; }
         }
 
         public String CurrentTagsStr
         {
-            get { return (m_ViewModel.BandwidthType == eBandwidthType.In) ? InTagsStr : OutTagsStr; }
+            get { return (m_ViewModel.BandwidthType == EBandwidthType.In) ? InTagsStr : OutTagsStr; }
         }
 
         public NBRecorderItemViewModel(NBViewModel viewModel, NBRecorderItem recorder, int frameStart, int frameEnd)

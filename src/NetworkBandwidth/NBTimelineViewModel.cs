@@ -1,4 +1,3 @@
-using RSG.Text.Command;
 using RSG.Base.Logging;
 using System.Windows;
 using System.Windows.Controls;

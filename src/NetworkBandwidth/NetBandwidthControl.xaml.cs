@@ -1,9 +1,6 @@
 using Microsoft.Research.DynamicDataDisplay;
 using Microsoft.Research.DynamicDataDisplay.Charts;
-using Microsoft.Research.DynamicDataDisplay.Common.Auxiliary;
 using Microsoft.Research.DynamicDataDisplay.DataSources;
-using Profiler.DataDisplayCommon;
-using Profiler.Promise;
 using RSG.Rocky.Controls;
 using System;
 using System.Globalization;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Data;
-using RSG.Base.Convert;
 
 namespace Profiler.NetworkBandwidth
 {

@@ -36,9 +36,9 @@ namespace GameStandIn
 
         public static readonly ThreadInfo[] Threads =
         {
-            new ThreadInfo { Id = 0x1100, Name = "Main Thread", Flags = 0 },
-            new ThreadInfo { Id = 0x1200, Name = "Render Thread", Flags = 2 },
-            new ThreadInfo { Id = 0x1300, Name = "Worker Thread 0", Flags = 0 },
+            new ThreadInfo { Id = 0x1100, Name = "MainThread", Flags = 0 },
+            new ThreadInfo { Id = 0x1200, Name = "Subrender Thread", Flags = 2 },
+            new ThreadInfo { Id = 0x1300, Name = "Dependency 0", Flags = 0 },
         };
 
         public class Description
@@ -51,23 +51,25 @@ namespace GameStandIn
             public bool IsCategory;
         }
 
-        const int Game = 0, Rendering = 1, CpuFrame = 2, Update = 3, Physics = 4, AI = 5, RenderFrame = 6, Draw = 7, Animation = 8, Skinning = 9;
+        const int AI = 0, Physics = 1, Rendering = 2, CpuFrame = 3, Update = 4, PhysicsStep = 5, AIUpdate = 6, RenderFrame = 7, Draw = 8, Animation = 9, Skinning = 10;
 
         /// <summary>
         /// The event descriptions; an event's description index is its position here.
         /// </summary>
         public static readonly Description[] Descriptions =
         {
-            new Description { Name = "Game", Path = "", Line = 0, Colour = 0xFF4CAF50, IsCategory = true },
-            new Description { Name = "Rendering", Path = "", Line = 0, Colour = 0xFF2196F3, IsCategory = true },
-            new Description { Name = "CPU Frame", Path = "game/main.cpp", Line = 40, Colour = 0xFF9E9E9E, Category = Game },
-            new Description { Name = "Update", Path = "game/update.cpp", Line = 12, Colour = 0xFF8BC34A, Category = Game },
-            new Description { Name = "Physics", Path = "game/physics.cpp", Line = 88, Colour = 0xFFFF9800, Category = Game },
-            new Description { Name = "AI", Path = "game/ai.cpp", Line = 23, Colour = 0xFFE91E63, Category = Game },
+            // Categories are their own category; their names are the budget categories.
+            new Description { Name = "AI", Path = "", Line = 0, Colour = 0xFFE91E63, Category = AI, IsCategory = true },
+            new Description { Name = "Physics", Path = "", Line = 0, Colour = 0xFFFF9800, Category = Physics, IsCategory = true },
+            new Description { Name = "Rendering", Path = "", Line = 0, Colour = 0xFF2196F3, Category = Rendering, IsCategory = true },
+            new Description { Name = "CPU Frame", Path = "game/main.cpp", Line = 40, Colour = 0xFF9E9E9E },
+            new Description { Name = "Update", Path = "game/update.cpp", Line = 12, Colour = 0xFF8BC34A },
+            new Description { Name = "Physics Step", Path = "game/physics.cpp", Line = 88, Colour = 0xFFFF9800, Category = Physics },
+            new Description { Name = "AI Update", Path = "game/ai.cpp", Line = 23, Colour = 0xFFE91E63, Category = AI },
             new Description { Name = "Render Frame", Path = "game/render.cpp", Line = 15, Colour = 0xFF3F51B5, Category = Rendering },
             new Description { Name = "Draw", Path = "game/render.cpp", Line = 102, Colour = 0xFF00BCD4, Category = Rendering },
-            new Description { Name = "Animation", Path = "game/anim.cpp", Line = 31, Colour = 0xFF795548, Category = Game },
-            new Description { Name = "Skinning", Path = "game/anim.cpp", Line = 77, Colour = 0xFFCDDC39, Category = Game },
+            new Description { Name = "Animation", Path = "game/anim.cpp", Line = 31, Colour = 0xFF795548 },
+            new Description { Name = "Skinning", Path = "game/anim.cpp", Line = 77, Colour = 0xFFCDDC39 },
         };
 
         const int CameraPositionTag = 0, ActiveEntitiesTag = 1;
@@ -117,12 +119,15 @@ namespace GameStandIn
                 new[] { CpuFrame, 0, 33000 },
                 new[] { Update, 500, 18000 },
                 new[] { Physics, 1000, -7000 },
+                new[] { PhysicsStep, 1000, -7000 },
                 new[] { AI, 9000, -14000 },
+                new[] { AIUpdate, 9000, -14000 },
             },
             // Render Thread
             new[]
             {
                 new[] { RenderFrame, 2000, 30000 },
+                new[] { Rendering, 2000, 30000 },
                 new[] { Draw, 3000, -8000 },
                 new[] { Draw, 10000, -16000 },
                 new[] { Draw, 18000, -26000 },
@@ -185,7 +190,7 @@ namespace GameStandIn
         /// </summary>
         static List<UInt64> CallstackAt(List<Event> events, long time)
         {
-            List<UInt64> addresses = events.Where(e => e.Contains(time)).Select(e => SymbolAddress(e.Description)).ToList();
+            List<UInt64> addresses = events.Where(e => e.Contains(time) && !Descriptions[e.Description].IsCategory).Select(e => SymbolAddress(e.Description)).ToList();
             addresses.Reverse();
             addresses.Add(ThreadMainAddress);
             return addresses;

@@ -38,11 +38,12 @@ namespace RSG.Editor.Controls
         }
 
         /// <summary>
-        /// The folder the application was started from, without a trailing separator.
+        /// The folder the application was started from, with its trailing separator (callers append
+        /// file names to it directly).
         /// </summary>
         public string ApplicationDirectory
         {
-            get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar); }
+            get { return AppDomain.CurrentDomain.BaseDirectory; }
         }
 
         /// <summary>

@@ -1,0 +1,21 @@
+using System.Windows.Controls;
+
+namespace Profiler.Controls
+{
+    /// <summary>
+    /// A bar that shows a line of text.
+    /// </summary>
+    public partial class TextBar : UserControl
+    {
+        public string Text
+        {
+            get { return TextBlock.Text; }
+            set { TextBlock.Text = value; }
+        }
+
+        public TextBar()
+        {
+            InitializeComponent();
+        }
+    }
+}
