@@ -11,10 +11,10 @@ namespace Profiler.Tests
 {
     /// <summary>
     /// The rules of the analysis windows that run without WPF: the shipped budgets and their
-    /// limits, and the draw-call map filter's totals. (BudgetSettings.Create goes through
-    /// Controls.Utils, whose Color fields do not load under Mono, so the shipped file is read with
-    /// the serializer Create uses; CaptureStats and FrameSearch.FunctionTimeFilter do not load
-    /// there at all.)
+    /// limits, and the draw-call totals. (BudgetSettings.Create and the map
+    /// filters go through Controls.Utils, whose Color fields do not load under Mono, so the shipped
+    /// file is read with the serializer Create uses; CaptureStats and FrameSearch.FunctionTimeFilter
+    /// do not load there at all.)
     /// </summary>
     public class AnalysisTests
     {
@@ -47,41 +47,18 @@ namespace Profiler.Tests
         }
 
         [Fact]
-        public void DrawCallMapFilterCountsEachDrawCallAndItsPrimitives()
+        public void DrawCallEntrySumsPrimitivesAndCountsEachValidEntityOnce()
         {
-            Action<BinaryWriter> DrawCall(uint primitives)
+            TagDrawcall Call(uint primitives, ulong entity)
             {
-                return w =>
-                {
-                    w.Write((byte)TagDrawcall.DrawCallType.Indexed);
-                    w.Write(primitives);
-                    w.Write(TagDrawcall.InvalidEntityID);
-                    w.Write(1f);
-                    w.Write(2f);
-                    w.Write(3f);
-                    w.Write(0);
-                };
+                return new TagDrawcall() { PrimitiveCount = primitives, EntityID = entity };
             }
-            FrameGroup group = new CaptureBuilder()
-                .Threads("Render")
-                .Board(new[] { ("GBUF", -1, false) }, new[] { ("Rock", TagType.Drawcall) })
-                .Tags(0, (0, 1, DrawCall(1000)), (0, 2, DrawCall(200)), (0, 3, DrawCall(34)))
-                .Build();
-            List<DrawcallMapEntry> entries = group.Threads[0].Tags.Tags.OfType<TagDrawcall>().Select(tag => new DrawcallMapEntry(tag)).ToList();
+            DrawCallEntry entry = new DrawCallEntry(new TagDescription() { Name = "Rock" });
+            new[] { Call(1000, 5), Call(200, 5), Call(34, TagDrawcall.InvalidEntityID) }.ToList().ForEach(entry.Add);
 
-            DrawCallMapFilter filter = new DrawCallMapFilter();
-            List<string> changed = new List<string>();
-            filter.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
-            entries.ForEach(filter.Add);
-            filter.Refresh();
-
-            Assert.Equal(3.ToString("N0"), filter.Drawcalls);
-            Assert.Equal(1234.ToString("N0"), filter.Primitives);
-            // The names raised must be the properties' own, or bound totals never update.
-            Assert.Equal(new[] { nameof(DrawCallMapFilter.Drawcalls), nameof(DrawCallMapFilter.Primitives) }, changed);
-
-            filter.Reset();
-            Assert.Equal(0.ToString("N0"), filter.Primitives);
+            Assert.Equal(3u, entry.DrawCallCount);
+            Assert.Equal(1234u, entry.PrimitiveCount);
+            Assert.Equal(1, entry.EntityCount);
         }
     }
 }

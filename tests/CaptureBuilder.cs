@@ -104,6 +104,26 @@ namespace Profiler.Tests
         }
 
         /// <summary>
+        /// A frame of a thread with its entries, each (description, start, finish).
+        /// </summary>
+        public CaptureBuilder Frame(int thread, double start, double finish, params (int Description, double Start, double Finish)[] entries)
+        {
+            return Add(ResponseType.EventFrame, w =>
+            {
+                w.Write(thread);
+                w.Write(Ticks(start));
+                w.Write(Ticks(finish));
+                w.Write(entries.Length);
+                foreach (var e in entries)
+                {
+                    w.Write(e.Description);
+                    w.Write(Ticks(e.Start));
+                    w.Write(Ticks(e.Finish));
+                }
+            });
+        }
+
+        /// <summary>
         /// The group the responses make, read as the program reads them.
         /// </summary>
         public FrameGroup Build()

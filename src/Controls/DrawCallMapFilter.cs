@@ -10,8 +10,8 @@ namespace Profiler.Controls
 
         public string Name { get; set; }
 
-        public string Drawcalls { get { return drawcalls.ToString("N0"); } }
-        public string Primitives { get { return primitives.ToString("N0"); } }
+        public string Drawcalls { get { return Utils.ToString(drawcalls); } }
+        public string Primitives { get { return Utils.ToString(primitives); } }
 
         /// <summary>
         /// Clears the totals without notifying bindings. Call Refresh afterwards to show the zeros.

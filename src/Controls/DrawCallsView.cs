@@ -5,11 +5,12 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.ComponentModel;
 using Profiler.Data;
-    using WindowsColour = System.Windows.Media.Color;
 
 
 namespace Profiler.Controls
 {
+    using WindowsColour = System.Windows.Media.Color;
+
     /// <summary>
     /// Groups the draw calls recorded under one tag description. The draw-call and entity counts
     /// are read from the collections, so only the primitive total is kept as a running sum.

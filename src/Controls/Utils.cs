@@ -98,6 +98,14 @@ namespace Profiler.Controls
         #endregion
 
         #region Global string functions
+        /// <summary>
+        /// A count with thousands separators, e.g. 1234 gives "1,234" in English cultures.
+        /// </summary>
+        public static string ToString(int value)
+        {
+            return value.ToString("N0");
+        }
+
         public static string WildcardToRegex(string expression)
         {
             // Only backslashes and * are translated; other characters keep their regex meaning.
