@@ -146,6 +146,11 @@ namespace Profiler.Tests
             Assert.Equal(3.0, history.Samples[1].Work, 6);
             Assert.Equal(3.0, history.Samples[0].SelfDuration, 6);
 
+            // The capture batcher's statistics: every description of one name, over all frames at once.
+            FunctionHistory batch = FunctionHistory.Create(group, update, null, null, new List<EventDescription> { update, group.Board.Board[2] });
+            batch.Load(true);
+            Assert.Equal(new[] { 3, 1 }, batch.Samples.Select(s => s.Count));
+
             List<FunctionEntry> entries = new List<FunctionEntry>();
             FunctionEntry.Populate(group, update, entries, group.Frames[0].Header, null);
             Assert.Equal(new[] { 3.0, 1.0 }, entries.Select(e => Math.Round(e.Time, 6)));
