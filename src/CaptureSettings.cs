@@ -1,55 +1,15 @@
-using System;
-using System.Collections.Generic;
-using System.ComponentModel;
-
 namespace Profiler
 {
     /// <summary>
-    /// One setting: a default value and the value in use, which starts as the default.
-    /// Raises PropertyChanged when CurrentValue changes, so that a settings view can bind to it.
+    /// One setting: the value in use, which starts as the default.
     /// </summary>
-    public class Setting<T> : INotifyPropertyChanged
+    public class Setting<T>
     {
-        private T currentValue;
-
-        /// <summary>
-        /// The value the setting has until it is changed, and again after Reset.
-        /// </summary>
-        public T DefaultValue { get; private set; }
-
-        public T CurrentValue
-        {
-            get { return currentValue; }
-            set
-            {
-                if (EqualityComparer<T>.Default.Equals(currentValue, value))
-                {
-                    return;
-                }
-                currentValue = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CurrentValue)));
-            }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
+        public T CurrentValue { get; set; }
 
         public Setting(T defaultValue)
         {
-            DefaultValue = defaultValue;
-            currentValue = defaultValue;
-        }
-
-        /// <summary>
-        /// Puts the default value back.
-        /// </summary>
-        public void Reset()
-        {
-            CurrentValue = DefaultValue;
-        }
-
-        public override string ToString()
-        {
-            return Convert.ToString(CurrentValue);
+            CurrentValue = defaultValue;
         }
     }
 
@@ -58,11 +18,6 @@ namespace Profiler
     /// </summary>
     public class CaptureSettings
     {
-        /// <summary>
-        /// The port the game's profiler server listens on unless told otherwise.
-        /// </summary>
-        public const int DefaultServerPort = 31313;
-
         private static readonly CaptureSettings instance = new CaptureSettings();
 
         public static CaptureSettings Instance
@@ -81,7 +36,7 @@ namespace Profiler
         public Setting<string> ServerAddress { get; private set; }
 
         /// <summary>
-        /// The game's profiler port.
+        /// The port the game's profiler server listens on.
         /// </summary>
         public Setting<int> ServerPort { get; private set; }
 
@@ -89,7 +44,7 @@ namespace Profiler
         {
             MaxLiveFrames = new Setting<int>(600);
             ServerAddress = new Setting<string>("127.0.0.1");
-            ServerPort = new Setting<int>(DefaultServerPort);
+            ServerPort = new Setting<int>(31313);
         }
     }
 }

@@ -17,7 +17,6 @@ namespace Profiler.Data
         public string Name { get; set; }
         public string Path { get; set; }
         public int Line { get; set; }
-        public int Index { get; set; }
         public uint ColorArgb { get; set; }
         public EventDescription Category { get; set; }
 
@@ -50,11 +49,9 @@ namespace Profiler.Data
 
         public EventDescription()
         {
-            Index = -1;
         }
 
         public EventDescription(string name, Color color)
-            : this()
         {
             Name = name;
             ColorArgb = ((uint)color.A << 24) | ((uint)color.R << 16) | ((uint)color.G << 8) | color.B;
@@ -284,7 +281,6 @@ namespace Profiler.Data
                 description.Path = path;
                 description.Line = line;
                 description.ColorArgb = color;
-                description.Index = i;
                 Board.Add(description);
             }
             for (int i = 0; i < count; ++i)

@@ -259,34 +259,11 @@ namespace Profiler.Network
         }
 
         /// <summary>
-        /// Starts a capture in the given mode (PROFILER_SAMPLING mode bits).
-        /// </summary>
-        public bool StartMode(UInt32 mode)
-        {
-            return SendMessage(MessageType.StartMode, BitConverter.GetBytes(mode));
-        }
-
-        public bool StartModeExt(UInt32 mode, UInt32 extraFlags)
-        {
-            return SendMessage(MessageType.StartModeExt, BitConverter.GetBytes(mode).Concat(BitConverter.GetBytes(extraFlags)).ToArray());
-        }
-
-        /// <summary>
         /// The game stops the capture by itself after this many frames; 0 means no limit.
         /// </summary>
         public bool SetMaxCaptureFrameLimit(int frames)
         {
             return SendMessage(MessageType.SetMaxCaptureFrameLimit, BitConverter.GetBytes(frames));
-        }
-
-        public bool SetRootPassword(string password)
-        {
-            MemoryStream payload = new MemoryStream();
-            using (BinaryWriter writer = new BinaryWriter(payload))
-            {
-                writer.Write(password ?? string.Empty);
-            }
-            return SendMessage(MessageType.SetRootPassword, payload.ToArray());
         }
 
         #endregion Commands
@@ -295,7 +272,7 @@ namespace Profiler.Network
         /// An IP address from a setting: the address itself, or the first address of a host name
         /// (IPv4 preferred). Null when there is none.
         /// </summary>
-        public static IPAddress ResolveAddress(string host)
+        private static IPAddress ResolveAddress(string host)
         {
             if (string.IsNullOrWhiteSpace(host))
             {
