@@ -7,8 +7,8 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using RSG.Transport;
 
+using RSG.Transport;
 using Profiler.Data;
 using Profiler.Network;
 
@@ -46,8 +46,8 @@ namespace Profiler.Controls
 
 			MapContainer.Child = map.Chart;
 
-			Utils.SetDefaultSorting ( DrawCallsEntryGrid, ListSortDirection.Descending );
-			Utils.SetDefaultSorting ( DrawCallsDataGrid, ListSortDirection.Descending );
+			DrawCallsEntryGrid.SetDefaultSorting ( ListSortDirection.Descending );
+			DrawCallsDataGrid.SetDefaultSorting ( ListSortDirection.Descending );
 
 			// filter panel setup
 			InitFilters ();

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Controls;
-using Microsoft.Research.DynamicDataDisplay;
 
+using Microsoft.Research.DynamicDataDisplay;
 using Profiler.Data;
 
 namespace Profiler.Controls

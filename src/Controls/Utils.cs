@@ -13,7 +13,7 @@ using RSG.Editor.Controls.Themes;
 
 namespace Profiler.Controls
 {
-    internal class Utils
+    internal static class Utils
     {
         #region Color behaviour
         /// <summary>
@@ -130,7 +130,7 @@ namespace Profiler.Controls
         #endregion
 
         #region DataGrid
-        public static void SetDefaultSorting(DataGrid dataGrid, ListSortDirection sortDir)
+        public static void SetDefaultSorting(this DataGrid dataGrid, ListSortDirection sortDir)
         {
             // Adds a handler on every call, so call it once per grid.
             dataGrid.Sorting += delegate(object o, DataGridSortingEventArgs e)

@@ -7,6 +7,7 @@ using Profiler.Controls;
 using Microsoft.Office.Interop.Excel;
 using Profiler.Network;
 using Profiler.Annotations;
+
 namespace Profiler.Data
 {
     /// <summary>
