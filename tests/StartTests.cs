@@ -93,8 +93,8 @@ namespace Profiler.Tests
             group.Add(Response(ResponseType.EventFrame, w =>
             {
                 w.Write(0); w.Write(0L); w.Write(1000L); w.Write(2);
-                w.Write(update.Index); w.Write(100L); w.Write(900L);
-                w.Write(update.Index); w.Write(200L); w.Write(300L);
+                w.Write(group.Board.Board.IndexOf(update)); w.Write(100L); w.Write(900L);
+                w.Write(group.Board.Board.IndexOf(update)); w.Write(200L); w.Write(300L);
             }));
             group.Add(Response(ResponseType.HWEventsDescriptionBoard, w => { w.Write(1); w.Write("Cycles"); }));
             // No sample at 900: the last one before it (500) gives the value there. The inner

@@ -1,23 +1,16 @@
 // Stand-in for the DynamicDataDisplay chart library: grid lines behind the plot at round data
-// values, and the plain tick labels beside the plot area.
+// values, and the plain tick labels beside the plot area, both in the plotter's foreground.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Media;
 
 namespace Microsoft.Research.DynamicDataDisplay
 {
     public class AxisGrid : FrameworkElement
     {
-        static AxisGrid()
-        {
-            TextElement.ForegroundProperty.AddOwner(typeof(AxisGrid),
-                new FrameworkPropertyMetadata(Brushes.Black, FrameworkPropertyMetadataOptions.Inherits | FrameworkPropertyMetadataOptions.AffectsRender));
-        }
-
         private readonly ChartPlotter plotter;
 
         internal AxisGrid(ChartPlotter plotter)
@@ -31,7 +24,7 @@ namespace Microsoft.Research.DynamicDataDisplay
             Rect screen = plotter.PlotRect;
             Rect visible = plotter.Visible;
             CoordinateTransform transform = plotter.Transform;
-            Pen pen = new Pen((Brush)GetValue(TextElement.ForegroundProperty), 1.0);
+            Pen pen = new Pen(plotter.Foreground, 1.0);
 
             foreach (double x in Ticks.Get(visible.Left, visible.Right, screen.Width))
             {
@@ -51,12 +44,6 @@ namespace Microsoft.Research.DynamicDataDisplay
     /// </summary>
     internal class AxisLabels : FrameworkElement
     {
-        static AxisLabels()
-        {
-            TextElement.ForegroundProperty.AddOwner(typeof(AxisLabels),
-                new FrameworkPropertyMetadata(Brushes.Black, FrameworkPropertyMetadataOptions.Inherits | FrameworkPropertyMetadataOptions.AffectsRender));
-        }
-
         private const double VerticalWidth = 50;
         private const double HorizontalHeight = 18;
         private const double FontSize = 10;
@@ -81,34 +68,19 @@ namespace Microsoft.Research.DynamicDataDisplay
             Rect screen = plotter.PlotRect;
             Rect visible = plotter.Visible;
             CoordinateTransform transform = plotter.Transform;
-            Brush brush = (Brush)GetValue(TextElement.ForegroundProperty);
             Typeface typeface = new Typeface(SystemFonts.MessageFontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal);
             double pixelsPerDip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
+            bool vertical = orientation == Orientation.Vertical;
 
-            if (orientation == Orientation.Vertical)
+            foreach (double value in vertical ? Ticks.Get(visible.Top, visible.Bottom, screen.Height) : Ticks.Get(visible.Left, visible.Right, screen.Width))
             {
-                foreach (double y in Ticks.Get(visible.Top, visible.Bottom, screen.Height))
-                {
-                    FormattedText text = Format(y, typeface, brush, pixelsPerDip);
-                    double sy = transform.DataToScreen(new Point(visible.X, y)).Y;
-                    drawingContext.DrawText(text, new Point(VerticalWidth - 3 - text.Width, sy - text.Height * 0.5));
-                }
+                FormattedText text = new FormattedText(value.ToString("G6", CultureInfo.CurrentCulture), CultureInfo.CurrentCulture,
+                    FlowDirection.LeftToRight, typeface, FontSize, plotter.Foreground, pixelsPerDip);
+                Point tick = transform.DataToScreen(new Point(value, value));
+                drawingContext.DrawText(text, vertical
+                    ? new Point(VerticalWidth - 3 - text.Width, tick.Y - text.Height * 0.5)
+                    : new Point(tick.X - text.Width * 0.5, 2));
             }
-            else
-            {
-                foreach (double x in Ticks.Get(visible.Left, visible.Right, screen.Width))
-                {
-                    FormattedText text = Format(x, typeface, brush, pixelsPerDip);
-                    double sx = transform.DataToScreen(new Point(x, visible.Y)).X;
-                    drawingContext.DrawText(text, new Point(sx - text.Width * 0.5, 2));
-                }
-            }
-        }
-
-        private static FormattedText Format(double value, Typeface typeface, Brush brush, double pixelsPerDip)
-        {
-            return new FormattedText(value.ToString("G6", CultureInfo.CurrentCulture), CultureInfo.CurrentCulture,
-                FlowDirection.LeftToRight, typeface, FontSize, brush, pixelsPerDip);
         }
     }
 
@@ -123,27 +95,17 @@ namespace Microsoft.Research.DynamicDataDisplay
         /// </summary>
         public static List<double> Get(double min, double max, double pixels)
         {
-            List<double> ticks = new List<double>();
-            double range = max - min;
-            if (!(range > 0) || double.IsInfinity(range) || !(pixels > 0))
-            {
-                return ticks;
-            }
-
-            double approx = range / Math.Max(1.0, pixels / PixelsPerTick);
+            double approx = (max - min) / Math.Max(1.0, pixels / PixelsPerTick);
             double magnitude = Math.Pow(10, Math.Floor(Math.Log10(approx)));
             double residual = approx / magnitude;
             double step = (residual < 1.5 ? 1 : residual < 3 ? 2 : residual < 7 ? 5 : 10) * magnitude;
 
+            List<double> ticks = new List<double>();
             double first = Math.Ceiling(min / step);
-            for (int i = 0; i < MaxTicks; ++i)
+            // The count is bounded in case the values are too large for the step to tell apart.
+            for (int i = 0; i < MaxTicks && (first + i) * step <= max; ++i)
             {
-                double value = (first + i) * step;
-                if (value > max)
-                {
-                    break;
-                }
-                ticks.Add(value);
+                ticks.Add((first + i) * step);
             }
             return ticks;
         }

@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
+using Microsoft.Research.DynamicDataDisplay.Charts;
 
 namespace Microsoft.Research.DynamicDataDisplay
 {
@@ -31,8 +32,8 @@ namespace Microsoft.Research.DynamicDataDisplay
             horizontalLabels = new AxisLabels(this, Orientation.Horizontal);
 
             // A transparent background lets the plot area take mouse input everywhere.
-            mainCanvas = new PlotCanvas() { Background = Brushes.Transparent, ClipToBounds = true };
-            mainCanvas.SizeChanged += MainCanvas_SizeChanged;
+            mainCanvas = new PlotCanvas(this) { Background = Brushes.Transparent, ClipToBounds = true };
+            mainCanvas.SizeChanged += (sender, e) => Viewport.OnPlotSizeChanged();
 
             Grid plotArea = new Grid() { ClipToBounds = true };
             plotArea.Children.Add(AxisGrid);
@@ -128,45 +129,26 @@ namespace Microsoft.Research.DynamicDataDisplay
         #endregion
 
         #region Internal Methods
-        internal IEnumerable<Rect> GetContentBounds()
-        {
-            return Children.OfType<IPlotterElement>().Select(element => element.DataBounds).Where(bounds => !bounds.IsEmpty);
-        }
-
         internal void OnChildAdded(UIElement child)
         {
             mainCanvas.Children.Add(child);
-            IPlotterElement element = child as IPlotterElement;
-            if (element != null)
-            {
-                element.OnPlotterAttached(this);
-            }
+            OnViewportChanged(child);
             UpdateLegend();
             Viewport.OnContentChanged();
         }
 
         internal void OnChildRemoved(UIElement child)
         {
-            IPlotterElement element = child as IPlotterElement;
-            if (element != null)
-            {
-                element.OnPlotterDetached();
-            }
             mainCanvas.Children.Remove(child);
             UpdateLegend();
             Viewport.OnContentChanged();
         }
 
-        internal void OnContentBoundsChanged()
-        {
-            Viewport.OnContentChanged();
-        }
-
         internal void OnViewportChanged()
         {
-            foreach (IPlotterElement element in Children.OfType<IPlotterElement>())
+            foreach (UIElement child in Children)
             {
-                element.OnViewportChanged();
+                OnViewportChanged(child);
             }
             mainCanvas.InvalidateArrange();
             AxisGrid.InvalidateVisual();
@@ -187,9 +169,20 @@ namespace Microsoft.Research.DynamicDataDisplay
         #endregion
 
         #region Private Methods
-        private void MainCanvas_SizeChanged(object sender, SizeChangedEventArgs e)
+        /// <summary>
+        /// A graph moves its points to the new transform; anything else draws itself again.
+        /// </summary>
+        private static void OnViewportChanged(UIElement child)
         {
-            Viewport.OnPlotSizeChanged();
+            PointsGraphBase graph = child as PointsGraphBase;
+            if (graph != null)
+            {
+                graph.OnTransformChanged();
+            }
+            else
+            {
+                child.InvalidateVisual();
+            }
         }
         #endregion
     }
@@ -222,23 +215,7 @@ namespace Microsoft.Research.DynamicDataDisplay
 
         protected override void InsertItem(int index, UIElement item)
         {
-            if (item == null)
-            {
-                throw new ArgumentNullException("item");
-            }
             base.InsertItem(index, item);
-            plotter.OnChildAdded(item);
-        }
-
-        protected override void SetItem(int index, UIElement item)
-        {
-            if (item == null)
-            {
-                throw new ArgumentNullException("item");
-            }
-            UIElement old = this[index];
-            base.SetItem(index, item);
-            plotter.OnChildRemoved(old);
             plotter.OnChildAdded(item);
         }
 
@@ -253,70 +230,35 @@ namespace Microsoft.Research.DynamicDataDisplay
         {
             List<UIElement> old = new List<UIElement>(this);
             base.ClearItems();
-            foreach (UIElement child in old)
-            {
-                plotter.OnChildRemoved(child);
-            }
+            old.ForEach(plotter.OnChildRemoved);
         }
     }
 
     /// <summary>
-    /// Places plotter elements where they ask to be; anything else as a Canvas does.
+    /// The plot area. The plotter's children are laid over all of it, a ViewportUIContainer at its
+    /// data anchor; anything else is placed as on any Canvas.
     /// </summary>
     internal class PlotCanvas : Canvas
     {
+        internal PlotCanvas(ChartPlotter plotter)
+        {
+            Plotter = plotter;
+        }
+
+        /// <summary>
+        /// The plotter whose children this canvas holds; they find it through their parent.
+        /// </summary>
+        internal ChartPlotter Plotter { get; private set; }
+
         protected override Size ArrangeOverride(Size arrangeSize)
         {
-            foreach (UIElement child in InternalChildren)
+            base.ArrangeOverride(arrangeSize);
+            foreach (UIElement child in Plotter.Children)
             {
-                if (child == null)
-                {
-                    continue;
-                }
-                IPlotterElement element = child as IPlotterElement;
-                if (element != null)
-                {
-                    child.Arrange(element.GetArrangeRect(arrangeSize));
-                    continue;
-                }
-
-                Size size = child.DesiredSize;
-                double x = GetLeft(child);
-                if (double.IsNaN(x))
-                {
-                    double right = GetRight(child);
-                    x = double.IsNaN(right) ? 0 : arrangeSize.Width - size.Width - right;
-                }
-                double y = GetTop(child);
-                if (double.IsNaN(y))
-                {
-                    double bottom = GetBottom(child);
-                    y = double.IsNaN(bottom) ? 0 : arrangeSize.Height - size.Height - bottom;
-                }
-                child.Arrange(new Rect(new Point(x, y), size));
+                ViewportUIContainer container = child as ViewportUIContainer;
+                child.Arrange((container != null) ? container.GetArrangeRect() : new Rect(arrangeSize));
             }
             return arrangeSize;
         }
-    }
-
-    /// <summary>
-    /// What the plotter asks of the elements it places on its plot area.
-    /// </summary>
-    internal interface IPlotterElement
-    {
-        void OnPlotterAttached(ChartPlotter plotter);
-        void OnPlotterDetached();
-        /// <summary>
-        /// The visible rectangle or the plot size changed.
-        /// </summary>
-        void OnViewportChanged();
-        /// <summary>
-        /// Where the element goes on a plot area of the given size.
-        /// </summary>
-        Rect GetArrangeRect(Size plotSize);
-        /// <summary>
-        /// The data the element wants in view when the plotter fits; Empty for none.
-        /// </summary>
-        Rect DataBounds { get; }
     }
 }

@@ -11,12 +11,16 @@ namespace Microsoft.Research.DynamicDataDisplay
         private readonly double scaleX;
         private readonly double scaleY;
 
+        /// <summary>
+        /// The visible rectangle always has a size (see Viewport.Normalize); the plot area has
+        /// none before it is laid out.
+        /// </summary>
         internal CoordinateTransform(Rect visible, Rect screen)
         {
             this.visible = visible;
             this.screen = screen;
-            scaleX = visible.Width > 0 ? screen.Width / visible.Width : 0;
-            scaleY = visible.Height > 0 ? screen.Height / visible.Height : 0;
+            scaleX = screen.Width / visible.Width;
+            scaleY = screen.Height / visible.Height;
         }
 
         /// <summary>
@@ -49,10 +53,6 @@ namespace Microsoft.Research.DynamicDataDisplay
         /// </summary>
         public static Rect DataToScreen(this Rect data, CoordinateTransform transform)
         {
-            if (data.IsEmpty)
-            {
-                return Rect.Empty;
-            }
             return new Rect(transform.DataToScreen(data.TopLeft), transform.DataToScreen(data.BottomRight));
         }
     }

@@ -12,6 +12,9 @@ namespace Microsoft.Research.DynamicDataDisplay
         private readonly List<KeyValuePair<UIElement, Point>> markers = new List<KeyValuePair<UIElement, Point>>();
         private ShapeElementPointMarker marker;
 
+        /// <summary>
+        /// Set before the data source, which the elements are made from.
+        /// </summary>
         public ShapeElementPointMarker Marker
         {
             get { return marker; }
@@ -29,35 +32,31 @@ namespace Microsoft.Research.DynamicDataDisplay
         {
             Children.Clear();
             markers.Clear();
-            if (marker != null)
+            foreach (MappedPoint point in Points)
             {
-                foreach (MappedPoint point in Points)
+                foreach (KeyValuePair<DependencyProperty, object> value in point.Values)
                 {
-                    foreach (KeyValuePair<DependencyProperty, object> value in point.Values)
-                    {
-                        marker.SetValue(value.Key, value.Value);
-                    }
-                    UIElement element = marker.CreateMarker();
-                    Children.Add(element);
-                    markers.Add(new KeyValuePair<UIElement, Point>(element, point.Position));
+                    marker.SetValue(value.Key, value.Value);
                 }
+                UIElement element = marker.CreateMarker();
+                Children.Add(element);
+                markers.Add(new KeyValuePair<UIElement, Point>(element, point.Position));
             }
             OnTransformChanged();
         }
 
         /// <summary>
-        /// Moves the elements to the points' new screen positions.
+        /// Moves the elements to the points' screen positions, once the graph is on a plotter.
         /// </summary>
         internal override void OnTransformChanged()
         {
-            if (marker == null)
+            if (Plotter != null)
             {
-                return;
-            }
-            CoordinateTransform transform = GetTransform();
-            foreach (KeyValuePair<UIElement, Point> entry in markers)
-            {
-                marker.SetPosition(entry.Key, transform.DataToScreen(entry.Value));
+                CoordinateTransform transform = GetTransform();
+                foreach (KeyValuePair<UIElement, Point> entry in markers)
+                {
+                    marker.SetPosition(entry.Key, transform.DataToScreen(entry.Value));
+                }
             }
         }
     }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using System.Windows.Media;
 using System.Windows.Shapes;
 
 namespace Microsoft.Research.DynamicDataDisplay
@@ -25,12 +24,7 @@ namespace Microsoft.Research.DynamicDataDisplay
             IsHitTestVisible = false;
 
             entries = new StackPanel();
-            Border border = new Border()
-            {
-                BorderThickness = new Thickness(1),
-                Padding = new Thickness(4),
-                Child = entries
-            };
+            Border border = new Border() { BorderThickness = new Thickness(1), Padding = new Thickness(4), Child = entries };
             border.SetBinding(Border.BackgroundProperty, new Binding("Background") { Source = plotter });
             border.SetBinding(Border.BorderBrushProperty, new Binding("Foreground") { Source = plotter });
             Content = border;
@@ -50,28 +44,21 @@ namespace Microsoft.Research.DynamicDataDisplay
         }
 
         /// <summary>
-        /// Lists every graph with a description and returns how many there are.
+        /// Lists every graph with a description, in the colour of its pen as it is now, and
+        /// returns how many there are.
         /// </summary>
         internal int SetEntries(IEnumerable<LineGraph> graphs)
         {
             entries.Children.Clear();
             foreach (LineGraph graph in graphs)
             {
-                if (graph.Description == null)
+                if (graph.Description != null)
                 {
-                    continue;
+                    StackPanel entry = new StackPanel() { Orientation = Orientation.Horizontal };
+                    entry.Children.Add(new Rectangle() { Width = 16, Height = 3, Margin = new Thickness(0, 0, 4, 0), Fill = graph.LinePen.Brush });
+                    entry.Children.Add(new TextBlock() { Text = graph.Description.Text });
+                    entries.Children.Add(entry);
                 }
-                StackPanel entry = new StackPanel() { Orientation = Orientation.Horizontal };
-                entry.Children.Add(new Rectangle()
-                {
-                    Width = 16,
-                    Height = 3,
-                    Margin = new Thickness(0, 0, 4, 0),
-                    VerticalAlignment = VerticalAlignment.Center,
-                    Fill = graph.LinePen != null ? graph.LinePen.Brush : null
-                });
-                entry.Children.Add(new TextBlock() { Text = graph.Description.Text });
-                entries.Children.Add(entry);
             }
             return entries.Children.Count;
         }

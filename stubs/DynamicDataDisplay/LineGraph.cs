@@ -1,6 +1,5 @@
 // Stand-in for the DynamicDataDisplay chart library: a line through the points of a data source,
 // drawn with a pen as one polyline.
-using System.Windows;
 using System.Windows.Media;
 using Microsoft.Research.DynamicDataDisplay.DataSources;
 
@@ -9,7 +8,6 @@ namespace Microsoft.Research.DynamicDataDisplay
     public class LineGraph : PointsGraphBase
     {
         private Pen linePen = new Pen(Brushes.Blue, 1.0);
-        private PenDescription description;
 
         public LineGraph()
         {
@@ -26,7 +24,7 @@ namespace Microsoft.Research.DynamicDataDisplay
             set
             {
                 linePen = value;
-                OnAppearanceChanged();
+                InvalidateVisual();
             }
         }
 
@@ -35,27 +33,20 @@ namespace Microsoft.Research.DynamicDataDisplay
         /// </summary>
         public Brush Stroke
         {
-            get { return linePen != null ? linePen.Brush : null; }
-            set { LinePen = new Pen(value, linePen != null ? linePen.Thickness : 1.0); }
+            get { return linePen.Brush; }
+            set { LinePen = new Pen(value, linePen.Thickness); }
         }
 
         /// <summary>
-        /// The graph's entry in the legend; without one it is not listed.
+        /// The graph's entry in the legend, read when the graph is added to a plotter; without
+        /// one it is not listed.
         /// </summary>
-        public PenDescription Description
-        {
-            get { return description; }
-            set
-            {
-                description = value;
-                OnAppearanceChanged();
-            }
-        }
+        public PenDescription Description { get; set; }
 
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
-            if (linePen == null || Points.Count < 2)
+            if (Points.Count < 2)
             {
                 return;
             }
@@ -73,15 +64,6 @@ namespace Microsoft.Research.DynamicDataDisplay
             geometry.Freeze();
             // The stroke is what takes the mouse, so the line reacts where it is drawn.
             drawingContext.DrawGeometry(null, linePen, geometry);
-        }
-
-        private void OnAppearanceChanged()
-        {
-            InvalidateVisual();
-            if (Plotter != null)
-            {
-                Plotter.UpdateLegend();
-            }
         }
     }
 }

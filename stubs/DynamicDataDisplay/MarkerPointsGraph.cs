@@ -23,11 +23,6 @@ namespace Microsoft.Research.DynamicDataDisplay
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
-            if (marker == null)
-            {
-                return;
-            }
-
             CoordinateTransform transform = GetTransform();
             foreach (MappedPoint point in Points)
             {

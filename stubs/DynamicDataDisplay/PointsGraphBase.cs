@@ -1,5 +1,6 @@
 // Stand-in for the DynamicDataDisplay chart library: the common part of the graphs that plot the
 // points of a data source over the whole plot area.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -8,7 +9,7 @@ using Microsoft.Research.DynamicDataDisplay.DataSources;
 
 namespace Microsoft.Research.DynamicDataDisplay
 {
-    public abstract class PointsGraphBase : Canvas, IPlotterElement
+    public abstract class PointsGraphBase : Canvas
     {
         #region Fields
         private PointDataSource dataSource;
@@ -52,10 +53,7 @@ namespace Microsoft.Research.DynamicDataDisplay
             set
             {
                 contentBounds = value;
-                if (Plotter != null)
-                {
-                    Plotter.OnContentBoundsChanged();
-                }
+                Plotter?.Viewport.OnContentChanged();
             }
         }
 
@@ -68,7 +66,13 @@ namespace Microsoft.Research.DynamicDataDisplay
             set { Panel.SetZIndex(this, value); }
         }
 
-        internal ChartPlotter Plotter { get; private set; }
+        /// <summary>
+        /// The plotter the graph is on, or null.
+        /// </summary>
+        internal ChartPlotter Plotter
+        {
+            get { return (Parent as PlotCanvas)?.Plotter; }
+        }
 
         /// <summary>
         /// The points last read, with both coordinates mapped.
@@ -78,16 +82,11 @@ namespace Microsoft.Research.DynamicDataDisplay
 
         #region Methods
         /// <summary>
-        /// The plotter's transform; before the graph is on a plotter, the unit square over the
-        /// graph's own size.
+        /// The transform of the plotter the graph is on.
         /// </summary>
         protected CoordinateTransform GetTransform()
         {
-            if (Plotter != null)
-            {
-                return Plotter.Transform;
-            }
-            return new CoordinateTransform(new Rect(0, 0, 1, 1), new Rect(RenderSize));
+            return Plotter.Transform;
         }
 
         /// <summary>
@@ -112,10 +111,7 @@ namespace Microsoft.Research.DynamicDataDisplay
             {
                 // With no points there is nothing to widen, so the override is not asked.
                 contentBounds = Rect.Empty;
-                if (Plotter != null)
-                {
-                    Plotter.OnContentBoundsChanged();
-                }
+                Plotter?.Viewport.OnContentChanged();
             }
             OnPointsChanged();
         }
@@ -131,35 +127,7 @@ namespace Microsoft.Research.DynamicDataDisplay
         }
         #endregion
 
-        #region IPlotterElement
-        void IPlotterElement.OnPlotterAttached(ChartPlotter plotter)
-        {
-            Plotter = plotter;
-            OnTransformChanged();
-        }
-
-        void IPlotterElement.OnPlotterDetached()
-        {
-            Plotter = null;
-        }
-
-        void IPlotterElement.OnViewportChanged()
-        {
-            OnTransformChanged();
-        }
-
-        Rect IPlotterElement.GetArrangeRect(Size plotSize)
-        {
-            return new Rect(plotSize);
-        }
-
-        Rect IPlotterElement.DataBounds
-        {
-            get { return ContentBounds; }
-        }
-        #endregion
-
-        private void DataSource_DataChanged(object sender, System.EventArgs e)
+        private void DataSource_DataChanged(object sender, EventArgs e)
         {
             OnDataChanged();
         }

@@ -1,8 +1,7 @@
 // Stand-in for the DynamicDataDisplay chart library: the viewport holds the visible data
 // rectangle and applies the restrictions to it.
-using System;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using Microsoft.Research.DynamicDataDisplay.ViewportRestrictions;
 
@@ -14,14 +13,21 @@ namespace Microsoft.Research.DynamicDataDisplay
         private readonly ChartPlotter plotter;
         private Rect requested = new Rect(0, 0, 1, 1);
         private Rect visible = new Rect(0, 0, 1, 1);
-        private bool autoFitToView = true;
         #endregion
 
         internal Viewport(ChartPlotter plotter)
         {
             this.plotter = plotter;
+            AutoFitToView = true;
             Restrictions = new ObservableCollection<ViewportRestriction>();
-            Restrictions.CollectionChanged += Restrictions_CollectionChanged;
+            Restrictions.CollectionChanged += (sender, e) =>
+            {
+                foreach (ViewportRestriction restriction in e.NewItems)
+                {
+                    restriction.Changed += (changed, args) => Update();
+                }
+                Update();
+            };
         }
 
         #region Properties
@@ -34,42 +40,33 @@ namespace Microsoft.Research.DynamicDataDisplay
             get { return visible; }
             set
             {
-                if (!IsUsable(value))
+                if (IsUsable(value))
                 {
-                    return;
+                    requested = value;
+                    Update();
                 }
-                requested = value;
-                Update();
             }
         }
 
+        /// <summary>
+        /// The restrictions, in the order they apply; they are only ever added.
+        /// </summary>
         public ObservableCollection<ViewportRestriction> Restrictions { get; private set; }
 
         /// <summary>
         /// When true (the default) the visible rectangle follows the bounds of what is plotted
         /// each time they change.
         /// </summary>
-        public bool AutoFitToView
-        {
-            get { return autoFitToView; }
-            set
-            {
-                autoFitToView = value;
-                if (value)
-                {
-                    FitToView();
-                }
-            }
-        }
+        public bool AutoFitToView { get; set; }
         #endregion
 
         #region Internal Methods
         internal void FitToView()
         {
             Rect bounds = Rect.Empty;
-            foreach (Rect content in plotter.GetContentBounds())
+            foreach (PointsGraphBase graph in plotter.Children.OfType<PointsGraphBase>())
             {
-                bounds.Union(content);
+                bounds.Union(graph.ContentBounds);
             }
             if (IsUsable(bounds))
             {
@@ -80,7 +77,7 @@ namespace Microsoft.Research.DynamicDataDisplay
 
         internal void OnContentChanged()
         {
-            if (autoFitToView)
+            if (AutoFitToView)
             {
                 FitToView();
             }
@@ -132,30 +129,6 @@ namespace Microsoft.Research.DynamicDataDisplay
             }
             // The plot size may have changed even when the rectangle did not.
             plotter.OnViewportChanged();
-        }
-
-        private void Restrictions_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            if (e.OldItems != null)
-            {
-                foreach (ViewportRestriction restriction in e.OldItems)
-                {
-                    restriction.Changed -= Restriction_Changed;
-                }
-            }
-            if (e.NewItems != null)
-            {
-                foreach (ViewportRestriction restriction in e.NewItems)
-                {
-                    restriction.Changed += Restriction_Changed;
-                }
-            }
-            Update();
-        }
-
-        private void Restriction_Changed(object sender, EventArgs e)
-        {
-            Update();
         }
         #endregion
     }

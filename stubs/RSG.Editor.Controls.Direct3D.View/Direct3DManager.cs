@@ -6,7 +6,7 @@ namespace RSG.Editor.Controls.Direct3D.View
     {
         /// <summary>
         /// DirectSurface presents straight to a window surface; Composited hands the picture to
-        /// WPF's composition, which is what this stand-in does.
+        /// WPF's composition.
         /// </summary>
         public enum IntegrationMode
         {
@@ -14,11 +14,12 @@ namespace RSG.Editor.Controls.Direct3D.View
             Composited
         }
 
-        internal Direct3DManager(IntegrationMode mode)
+        /// <summary>
+        /// Always Composited: this stand-in draws with WPF.
+        /// </summary>
+        public IntegrationMode Mode
         {
-            Mode = mode;
+            get { return IntegrationMode.Composited; }
         }
-
-        public IntegrationMode Mode { get; private set; }
     }
 }

@@ -24,50 +24,22 @@ namespace RSG.Editor.Controls
 
         public IEnumerable<string> DefaultBugCCList
         {
-            get
-            {
-                if (config != null && config.DefaultBugCCList.Count > 0)
-                {
-                    return config.DefaultBugCCList;
-                }
-                return (fallback != null) ? fallback.DefaultBugCCList : Enumerable.Empty<string>();
-            }
+            get { return (config != null && config.DefaultBugCCList.Count > 0) ? config.DefaultBugCCList : fallback?.DefaultBugCCList ?? Enumerable.Empty<string>(); }
         }
 
         public IEnumerable<string> BugstarTags
         {
-            get
-            {
-                if (config != null && config.BugstarTags.Count > 0)
-                {
-                    return config.BugstarTags;
-                }
-                return (fallback != null) ? fallback.BugstarTags : Enumerable.Empty<string>();
-            }
+            get { return (config != null && config.BugstarTags.Count > 0) ? config.BugstarTags : fallback?.BugstarTags ?? Enumerable.Empty<string>(); }
         }
 
         public string DefaultBugOwner
         {
-            get
-            {
-                if (config != null && config.DefaultBugOwner != null)
-                {
-                    return config.DefaultBugOwner;
-                }
-                return (fallback != null) ? fallback.DefaultBugOwner : null;
-            }
+            get { return config?.DefaultBugOwner ?? fallback?.DefaultBugOwner; }
         }
 
         public uint? BugstarComponentId
         {
-            get
-            {
-                if (config != null && config.BugstarComponentId.HasValue)
-                {
-                    return config.BugstarComponentId;
-                }
-                return (fallback != null) ? fallback.BugstarComponentId : null;
-            }
+            get { return config?.BugstarComponentId ?? fallback?.BugstarComponentId; }
         }
     }
 }

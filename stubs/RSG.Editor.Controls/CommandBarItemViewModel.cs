@@ -8,12 +8,11 @@ namespace RSG.Editor.Controls
 {
     /// <summary>
     /// One command of a tool bar: the command a button runs, its text and its tool tip. Each
-    /// RsMainWindow registers its bar items under its ToolBarTrayId while it is open.
+    /// RsMainWindow registers its bar item under its ToolBarTrayId while it is open.
     /// </summary>
     public class CommandBarItemViewModel
     {
-        private static readonly object sync = new object();
-        private static readonly Dictionary<Guid, List<CommandBarItemViewModel>> registered = new Dictionary<Guid, List<CommandBarItemViewModel>>();
+        private static readonly Dictionary<Guid, CommandBarItemViewModel> registered = new Dictionary<Guid, CommandBarItemViewModel>();
 
         internal ICommand Command { get; private set; }
         internal string Text { get; private set; }
@@ -27,51 +26,32 @@ namespace RSG.Editor.Controls
         }
 
         /// <summary>
-        /// A new collection with the items registered for the tray, in registration order; empty
-        /// for an unknown tray.
+        /// A new collection with the item registered for the tray; empty for an unknown tray.
         /// </summary>
         public static CommandBarItemViewModelCollection Create(Guid toolBarTrayId)
         {
             CommandBarItemViewModelCollection collection = new CommandBarItemViewModelCollection();
-            lock (sync)
+            CommandBarItemViewModel item;
+            if (registered.TryGetValue(toolBarTrayId, out item))
             {
-                List<CommandBarItemViewModel> items;
-                if (registered.TryGetValue(toolBarTrayId, out items))
-                {
-                    foreach (CommandBarItemViewModel item in items)
-                    {
-                        collection.Add(item);
-                    }
-                }
+                collection.Add(item);
             }
             return collection;
         }
 
         internal static void Register(Guid toolBarTrayId, CommandBarItemViewModel item)
         {
-            lock (sync)
-            {
-                List<CommandBarItemViewModel> items;
-                if (!registered.TryGetValue(toolBarTrayId, out items))
-                {
-                    items = new List<CommandBarItemViewModel>();
-                    registered.Add(toolBarTrayId, items);
-                }
-                items.Add(item);
-            }
+            registered.Add(toolBarTrayId, item);
         }
 
         internal static void Unregister(Guid toolBarTrayId)
         {
-            lock (sync)
-            {
-                registered.Remove(toolBarTrayId);
-            }
+            registered.Remove(toolBarTrayId);
         }
     }
 
     /// <summary>
-    /// The items shown by an RsToolBarTray; the tray follows changes to the collection.
+    /// The items shown by an RsToolBarTray.
     /// </summary>
     public class CommandBarItemViewModelCollection : ObservableCollection<CommandBarItemViewModel>
     {

@@ -6,9 +6,6 @@ namespace RSG.Editor.Controls
     /// </summary>
     public class ExecuteCommandData
     {
-        internal ExecuteCommandData()
-        {
-        }
     }
 
     /// <summary>
@@ -16,8 +13,5 @@ namespace RSG.Editor.Controls
     /// </summary>
     public class CanExecuteCommandData
     {
-        internal CanExecuteCommandData()
-        {
-        }
     }
 }

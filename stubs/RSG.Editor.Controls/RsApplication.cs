@@ -18,13 +18,7 @@ namespace RSG.Editor.Controls
         /// </summary>
         protected void RegisterCommandlineArg(string name, LongOption.ArgType argType, string description)
         {
-            LongOption option = new LongOption(name, argType, description);
-            if (commandlineArgs.Any(o => String.Equals(o.Name, option.Name, StringComparison.OrdinalIgnoreCase)))
-            {
-                throw new ArgumentException(String.Format("The option '{0}' is already registered.", option.Name), nameof(name));
-            }
-            commandlineArgs.Add(option);
-            commandOptions = null;
+            commandlineArgs.Add(new LongOption(name, argType, description));
         }
 
         /// <summary>

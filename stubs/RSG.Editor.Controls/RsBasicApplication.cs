@@ -2,8 +2,6 @@
 // applications. It runs the application, shows the main window the derived class makes, logs
 // unhandled errors to the application log and answers service requests.
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Threading;
@@ -48,35 +46,19 @@ namespace RSG.Editor.Controls
 
         /// <summary>
         /// The application's name for files and settings: the entry assembly's name (e.g.
-        /// "Profiler"), or the process name when there is no entry assembly.
+        /// "Profiler").
         /// </summary>
         public string UniqueName
         {
-            get
-            {
-                Assembly entry = Assembly.GetEntryAssembly();
-                if (entry != null)
-                {
-                    return entry.GetName().Name;
-                }
-                using (Process process = Process.GetCurrentProcess())
-                {
-                    return process.ProcessName;
-                }
-            }
+            get { return LogFactory.ApplicationName; }
         }
 
         /// <summary>
-        /// The entry assembly's product name ([AssemblyProduct]), or UniqueName when it has none.
+        /// The entry assembly's product name ([AssemblyProduct]).
         /// </summary>
         public string ProductName
         {
-            get
-            {
-                Assembly entry = Assembly.GetEntryAssembly();
-                AssemblyProductAttribute product = (entry != null) ? entry.GetCustomAttribute<AssemblyProductAttribute>() : null;
-                return (product != null && !String.IsNullOrWhiteSpace(product.Product)) ? product.Product : UniqueName;
-            }
+            get { return Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyProductAttribute>().Product; }
         }
 
         /// <summary>
@@ -85,42 +67,19 @@ namespace RSG.Editor.Controls
         protected abstract Window CreateMainWindow();
 
         /// <summary>
-        /// Runs the application in the given mode until it shuts down and returns its exit code.
-        /// Must be called on an STA thread, once.
+        /// Runs the application with windows (the only mode) until it shuts down and returns its
+        /// exit code. Must be called on an STA thread, once.
         /// </summary>
         public static int OnEntry(RsBasicApplication app, ApplicationMode mode)
         {
-            if (app == null)
-            {
-                throw new ArgumentNullException(nameof(app));
-            }
-            if (mode != ApplicationMode.Gui)
-            {
-                throw new ArgumentOutOfRangeException(nameof(mode));
-            }
-            LogFactory.ApplicationLog.Message(String.Format("{0} starting from {1}.", app.ProductName, app.ApplicationDirectory));
             return app.Run();
         }
 
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            Window window = CreateMainWindow();
-            if (window == null)
-            {
-                LogFactory.ApplicationLog.Warning("The application made no main window and shuts down.");
-                Shutdown();
-                return;
-            }
-            MainWindow = window;
-            window.Show();
-        }
-
-        protected override void OnExit(ExitEventArgs e)
-        {
-            LogFactory.ApplicationLog.Message(String.Format("{0} exiting with code {1}.", ProductName, e.ApplicationExitCode));
-            LogFactory.FlushApplicationLog();
-            base.OnExit(e);
+            MainWindow = CreateMainWindow();
+            MainWindow.Show();
         }
 
         /// <summary>
@@ -130,10 +89,6 @@ namespace RSG.Editor.Controls
         /// </summary>
         public virtual object GetService(Type serviceType)
         {
-            if (serviceType == null)
-            {
-                throw new ArgumentNullException(nameof(serviceType));
-            }
             if (serviceType == typeof(IBugstarInfoProvider))
             {
                 if (defaultBugstarInfo == null)
@@ -142,11 +97,7 @@ namespace RSG.Editor.Controls
                 }
                 return defaultBugstarInfo;
             }
-            if (serviceType.IsInstanceOfType(this))
-            {
-                return this;
-            }
-            return null;
+            return serviceType.IsInstanceOfType(this) ? this : null;
         }
 
         public T GetService<T>() where T : class
@@ -158,9 +109,8 @@ namespace RSG.Editor.Controls
         {
             LogFactory.ApplicationLog.ToolException(e.Exception, "Unhandled exception; the application will close.");
             LogFactory.FlushApplicationLog();
-            string contact = String.IsNullOrEmpty(AuthorEmailAddress) ? String.Empty : String.Format("\n\nPlease report it to {0}.", AuthorEmailAddress);
-            RsMessageBox.Show(String.Format("{0} has stopped because of an error:\n\n{1}\n\nThe details are in the log:\n{2}{3}",
-                ProductName, e.Exception.Message, LogFactory.ApplicationLogFilename, contact), ProductName);
+            RsMessageBox.Show(String.Format("{0} has stopped because of an error:\n\n{1}\n\nThe details are in the log:\n{2}\n\nPlease report it to {3}.",
+                ProductName, e.Exception.Message, LogFactory.ApplicationLogFilename, AuthorEmailAddress));
         }
     }
 }

@@ -8,13 +8,12 @@ namespace RSG.Editor.Controls
 {
     /// <summary>
     /// A modal dialog with a summary line and a description box. ShowDialog returns true when the
-    /// user presses OK (only possible with a summary written), false on Cancel.
+    /// user presses OK, false on Cancel.
     /// </summary>
     public class RsBugstarEntryDialog : Window
     {
         private readonly TextBox summaryBox;
         private readonly TextBox descriptionBox;
-        private readonly Button okButton;
 
         public string Summary
         {
@@ -34,55 +33,25 @@ namespace RSG.Editor.Controls
             Title = String.Format("Report a Bug - {0}", productName);
             Width = 520;
             SizeToContent = SizeToContent.Height;
-            ResizeMode = ResizeMode.NoResize;
-            ShowInTaskbar = false;
-            WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            Owner = Application.Current.MainWindow;
 
-            Window owner = (Application.Current != null) ? Application.Current.MainWindow : null;
-            if (owner != null && owner != this && owner.IsVisible)
-            {
-                Owner = owner;
-            }
-
-            summaryBox = new TextBox { Text = String.Format("{0} - ", productName), Margin = new Thickness(0, 2, 0, 8) };
-            summaryBox.TextChanged += (sender, e) => UpdateOkButton();
-            descriptionBox = new TextBox
-            {
-                AcceptsReturn = true,
-                AcceptsTab = true,
-                TextWrapping = TextWrapping.Wrap,
-                VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
-                Height = 180,
-                Margin = new Thickness(0, 2, 0, 8),
-            };
-
-            okButton = new Button { Content = "OK", IsDefault = true, Width = 80, Margin = new Thickness(0, 0, 8, 0) };
+            summaryBox = new TextBox { Text = String.Format("{0} - ", productName) };
+            descriptionBox = new TextBox { AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, Height = 180 };
+            Button okButton = new Button { Content = "OK", IsDefault = true, Width = 80 };
             okButton.Click += (sender, e) => DialogResult = true;
-            Button cancelButton = new Button { Content = "Cancel", IsCancel = true, Width = 80 };
-
-            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
-            buttons.Children.Add(okButton);
-            buttons.Children.Add(cancelButton);
 
             StackPanel panel = new StackPanel { Margin = new Thickness(12) };
-            panel.Children.Add(new Label { Content = "_Summary:", Target = summaryBox, Padding = new Thickness(0) });
+            panel.Children.Add(new Label { Content = "Summary:" });
             panel.Children.Add(summaryBox);
-            panel.Children.Add(new Label { Content = "_Description:", Target = descriptionBox, Padding = new Thickness(0) });
+            panel.Children.Add(new Label { Content = "Description:" });
             panel.Children.Add(descriptionBox);
-            panel.Children.Add(buttons);
-            Content = panel;
-
-            Loaded += (sender, e) =>
+            panel.Children.Add(new StackPanel
             {
-                summaryBox.Focus();
-                summaryBox.CaretIndex = summaryBox.Text.Length;
-            };
-            UpdateOkButton();
-        }
-
-        private void UpdateOkButton()
-        {
-            okButton.IsEnabled = !String.IsNullOrWhiteSpace(summaryBox.Text);
+                Orientation = Orientation.Horizontal,
+                HorizontalAlignment = HorizontalAlignment.Right,
+                Children = { okButton, new Button { Content = "Cancel", IsCancel = true, Width = 80 } },
+            });
+            Content = panel;
         }
     }
 }

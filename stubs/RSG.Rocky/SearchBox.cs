@@ -1,7 +1,6 @@
 // Stand-in for the maker's RSG.Rocky library: a text box that reports its text after typing pauses.
 using System;
 using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Threading;
 
 namespace RSG.Rocky
@@ -11,7 +10,6 @@ namespace RSG.Rocky
     /// <summary>
     /// A search field. DelayedTextChanged is raised with the text once typing has paused for
     /// DelayMilliseconds, so a burst of key presses causes one search instead of one per key.
-    /// Escape clears the text, and Enter raises the event at once.
     /// </summary>
     public class SearchBox : TextBox
     {
@@ -38,7 +36,11 @@ namespace RSG.Rocky
             {
                 Interval = TimeSpan.FromMilliseconds(DelayMilliseconds),
             };
-            delayTimer.Tick += DelayTimer_Tick;
+            delayTimer.Tick += (sender, e) =>
+            {
+                delayTimer.Stop();
+                DelayedTextChanged?.Invoke(Text);
+            };
         }
 
         /// <summary>
@@ -47,7 +49,6 @@ namespace RSG.Rocky
         public void StartFocus()
         {
             Focus();
-            Keyboard.Focus(this);
             SelectAll();
         }
 
@@ -57,32 +58,6 @@ namespace RSG.Rocky
             // Restarting the timer on each change is what delays the event until typing pauses.
             delayTimer.Stop();
             delayTimer.Start();
-        }
-
-        protected override void OnKeyDown(KeyEventArgs e)
-        {
-            if (e.Key == Key.Escape && IsFiltering)
-            {
-                Clear();
-                e.Handled = true;
-            }
-            else if (e.Key == Key.Enter)
-            {
-                RaiseDelayedTextChanged();
-                e.Handled = true;
-            }
-            base.OnKeyDown(e);
-        }
-
-        private void DelayTimer_Tick(object sender, EventArgs e)
-        {
-            RaiseDelayedTextChanged();
-        }
-
-        private void RaiseDelayedTextChanged()
-        {
-            delayTimer.Stop();
-            DelayedTextChanged?.Invoke(Text);
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the maker's RSG.Rocky library: requests sent to the running game (warp the player,
 // pick an entity). The game's remote-command link is not part of this rebuild: a request is
-// written to the application log as the command it would send, and reported as not delivered.
+// written to the application log as the command it would send, and not delivered.
 using System;
 using System.Globalization;
 using System.Net;
@@ -12,28 +12,24 @@ namespace RSG.Rocky
     public static class Utils
     {
         /// <summary>
-        /// Asks the game at the address to move the player to the position. Returns whether the
-        /// request reached the game, which with this stand-in is never.
+        /// Asks the game at the address to move the player to the position.
         /// </summary>
-        public static bool WarpToLocationInGame(IPAddress address, Vector3 position)
+        public static void WarpToLocationInGame(IPAddress address, Vector3 position)
         {
-            return SendGameCommand(address, String.Format(CultureInfo.InvariantCulture, "warp {0:R} {1:R} {2:R}", position.X, position.Y, position.Z));
+            SendGameCommand(address, String.Format(CultureInfo.InvariantCulture, "warp {0:R} {1:R} {2:R}", position.X, position.Y, position.Z));
         }
 
         /// <summary>
-        /// Asks the game at the address to select the entity in its entity picker. Returns whether
-        /// the request reached the game, which with this stand-in is never.
+        /// Asks the game at the address to select the entity in its entity picker.
         /// </summary>
-        public static bool GamePickerEntitySelect(IPAddress address, ulong entityID)
+        public static void GamePickerEntitySelect(IPAddress address, ulong entityID)
         {
-            return SendGameCommand(address, String.Format(CultureInfo.InvariantCulture, "picker_select 0x{0:X}", entityID));
+            SendGameCommand(address, String.Format(CultureInfo.InvariantCulture, "picker_select 0x{0:X}", entityID));
         }
 
-        private static bool SendGameCommand(IPAddress address, string command)
+        private static void SendGameCommand(IPAddress address, string command)
         {
-            string target = (address != null) ? address.ToString() : "(no game connected)";
-            LogFactory.ApplicationLog.Warning(String.Format("Game command '{0}' for {1} not sent: the game's remote-command link is not available.", command, target));
-            return false;
+            LogFactory.ApplicationLog.Warning(String.Format("Game command '{0}' for {1} not sent: the game's remote-command link is not available.", command, address));
         }
     }
 }

@@ -8,8 +8,6 @@ namespace Microsoft.Research.DynamicDataDisplay.Charts
     {
         public static readonly DependencyProperty BoundsProperty = DependencyProperty.Register("Bounds", typeof(Rect), typeof(RectangleHighlight),
             new FrameworkPropertyMetadata(Rect.Empty, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty FillProperty = DependencyProperty.Register("Fill", typeof(Brush), typeof(RectangleHighlight),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
 
         /// <summary>
         /// The rectangle in data coordinates.
@@ -20,11 +18,7 @@ namespace Microsoft.Research.DynamicDataDisplay.Charts
             set { SetValue(BoundsProperty, value); }
         }
 
-        public Brush Fill
-        {
-            get { return (Brush)GetValue(FillProperty); }
-            set { SetValue(FillProperty, value); }
-        }
+        public Brush Fill { get; set; }
 
         internal override Brush GetFill()
         {
@@ -37,17 +31,14 @@ namespace Microsoft.Research.DynamicDataDisplay.Charts
         /// </summary>
         internal override Geometry GetScreenGeometry(CoordinateTransform transform, Rect plot)
         {
-            Rect screen = Bounds.DataToScreen(transform);
-            Rect limit = plot;
-            limit.Inflate(StrokeThickness + 1, StrokeThickness + 1);
-            screen.Intersect(limit);
-            if (screen.IsEmpty)
+            if (Bounds.IsEmpty)
             {
                 return Geometry.Empty;
             }
-            RectangleGeometry geometry = new RectangleGeometry(screen);
-            geometry.Freeze();
-            return geometry;
+            Rect screen = Bounds.DataToScreen(transform);
+            plot.Inflate(StrokeThickness + 1, StrokeThickness + 1);
+            screen.Intersect(plot);
+            return screen.IsEmpty ? Geometry.Empty : new RectangleGeometry(screen);
         }
     }
 }

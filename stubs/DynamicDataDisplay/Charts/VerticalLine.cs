@@ -10,9 +10,7 @@ namespace Microsoft.Research.DynamicDataDisplay.Charts
         internal override Geometry GetScreenGeometry(CoordinateTransform transform, Rect plot)
         {
             double x = transform.DataToScreen(new Point(Value, 0)).X;
-            LineGeometry geometry = new LineGeometry(new Point(x, plot.Top), new Point(x, plot.Bottom));
-            geometry.Freeze();
-            return geometry;
+            return new LineGeometry(new Point(x, plot.Top), new Point(x, plot.Bottom));
         }
     }
 }

@@ -5,37 +5,17 @@ using System.Windows.Media;
 
 namespace Microsoft.Research.DynamicDataDisplay.Charts
 {
-    public abstract class ViewportShape : FrameworkElement, IPlotterElement
+    public abstract class ViewportShape : FrameworkElement
     {
-        public static readonly DependencyProperty StrokeProperty = DependencyProperty.Register("Stroke", typeof(Brush), typeof(ViewportShape),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty StrokeThicknessProperty = DependencyProperty.Register("StrokeThickness", typeof(double), typeof(ViewportShape),
-            new FrameworkPropertyMetadata(1.0, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty StrokeDashArrayProperty = DependencyProperty.Register("StrokeDashArray", typeof(DoubleCollection), typeof(ViewportShape),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+        // The stroke is set before the shape is added to a plotter.
+        public Brush Stroke { get; set; }
 
-        public Brush Stroke
-        {
-            get { return (Brush)GetValue(StrokeProperty); }
-            set { SetValue(StrokeProperty, value); }
-        }
-
-        public double StrokeThickness
-        {
-            get { return (double)GetValue(StrokeThicknessProperty); }
-            set { SetValue(StrokeThicknessProperty, value); }
-        }
+        public double StrokeThickness { get; set; } = 1.0;
 
         /// <summary>
         /// Dash and gap lengths in units of the stroke thickness, as for WPF shapes.
         /// </summary>
-        public DoubleCollection StrokeDashArray
-        {
-            get { return (DoubleCollection)GetValue(StrokeDashArrayProperty); }
-            set { SetValue(StrokeDashArrayProperty, value); }
-        }
-
-        internal ChartPlotter Plotter { get; private set; }
+        public DoubleCollection StrokeDashArray { get; set; }
 
         /// <summary>
         /// The shape in screen coordinates of a plot area of the given size.
@@ -47,50 +27,18 @@ namespace Microsoft.Research.DynamicDataDisplay.Charts
             return null;
         }
 
+        /// <summary>
+        /// Drawn only while the shape is on a plotter's plot area.
+        /// </summary>
         protected override void OnRender(DrawingContext drawingContext)
         {
-            if (Plotter == null)
+            Pen pen = new Pen(Stroke, StrokeThickness);
+            if (StrokeDashArray != null)
             {
-                return;
+                pen.DashStyle = new DashStyle(StrokeDashArray, 0);
             }
-            Pen pen = null;
-            if (Stroke != null)
-            {
-                pen = new Pen(Stroke, StrokeThickness);
-                if (StrokeDashArray != null)
-                {
-                    pen.DashStyle = new DashStyle(StrokeDashArray, 0);
-                }
-            }
-            drawingContext.DrawGeometry(GetFill(), pen, GetScreenGeometry(Plotter.Transform, new Rect(RenderSize)));
+            ChartPlotter plotter = ((PlotCanvas)Parent).Plotter;
+            drawingContext.DrawGeometry(GetFill(), pen, GetScreenGeometry(plotter.Transform, new Rect(RenderSize)));
         }
-
-        #region IPlotterElement
-        void IPlotterElement.OnPlotterAttached(ChartPlotter plotter)
-        {
-            Plotter = plotter;
-            InvalidateVisual();
-        }
-
-        void IPlotterElement.OnPlotterDetached()
-        {
-            Plotter = null;
-        }
-
-        void IPlotterElement.OnViewportChanged()
-        {
-            InvalidateVisual();
-        }
-
-        Rect IPlotterElement.GetArrangeRect(Size plotSize)
-        {
-            return new Rect(plotSize);
-        }
-
-        Rect IPlotterElement.DataBounds
-        {
-            get { return Rect.Empty; }
-        }
-        #endregion
     }
 }

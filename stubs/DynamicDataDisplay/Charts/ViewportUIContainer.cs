@@ -1,77 +1,27 @@
-// Stand-in for the DynamicDataDisplay chart library: any content anchored at a data point. The
-// content alignments say which corner or edge of the content sits on the anchor.
+// Stand-in for the DynamicDataDisplay chart library: any content anchored at a data point.
 using System.Windows;
 using System.Windows.Controls;
 
 namespace Microsoft.Research.DynamicDataDisplay.Charts
 {
-    public class ViewportUIContainer : ContentControl, IPlotterElement
+    /// <summary>
+    /// The content's bottom-left corner sits on the anchor, so that content rotated to run upwards
+    /// starts at it.
+    /// </summary>
+    public class ViewportUIContainer : ContentControl
     {
-        public static readonly DependencyProperty PositionProperty = DependencyProperty.Register("Position", typeof(Point), typeof(ViewportUIContainer),
-            new FrameworkPropertyMetadata(new Point(), FrameworkPropertyMetadataOptions.AffectsParentArrange));
-
-        private ChartPlotter plotter;
+        /// <summary>
+        /// The anchor in data coordinates, set before the container is added to a plotter.
+        /// </summary>
+        public Point Position { get; set; }
 
         /// <summary>
-        /// The anchor in data coordinates.
+        /// Where the plot area puts the container.
         /// </summary>
-        public Point Position
+        internal Rect GetArrangeRect()
         {
-            get { return (Point)GetValue(PositionProperty); }
-            set { SetValue(PositionProperty, value); }
+            Point anchor = ((PlotCanvas)Parent).Plotter.Transform.DataToScreen(Position);
+            return new Rect(new Point(anchor.X, anchor.Y - DesiredSize.Height), DesiredSize);
         }
-
-        #region IPlotterElement
-        void IPlotterElement.OnPlotterAttached(ChartPlotter plotter)
-        {
-            this.plotter = plotter;
-        }
-
-        void IPlotterElement.OnPlotterDetached()
-        {
-            plotter = null;
-        }
-
-        void IPlotterElement.OnViewportChanged()
-        {
-            // The plotter arranges its plot area again, which moves this container.
-        }
-
-        /// <summary>
-        /// Left puts the content's left edge on the anchor, Right its right edge and Center its
-        /// middle; Top, Bottom and Center do the same vertically.
-        /// </summary>
-        Rect IPlotterElement.GetArrangeRect(Size plotSize)
-        {
-            Size size = DesiredSize;
-            Point anchor = (plotter != null) ? plotter.Transform.DataToScreen(Position) : new Point();
-
-            double x = anchor.X;
-            if (HorizontalContentAlignment == HorizontalAlignment.Center)
-            {
-                x -= size.Width * 0.5;
-            }
-            else if (HorizontalContentAlignment == HorizontalAlignment.Right)
-            {
-                x -= size.Width;
-            }
-
-            double y = anchor.Y;
-            if (VerticalContentAlignment == VerticalAlignment.Center)
-            {
-                y -= size.Height * 0.5;
-            }
-            else if (VerticalContentAlignment == VerticalAlignment.Bottom)
-            {
-                y -= size.Height;
-            }
-            return new Rect(new Point(x, y), size);
-        }
-
-        Rect IPlotterElement.DataBounds
-        {
-            get { return Rect.Empty; }
-        }
-        #endregion
     }
 }

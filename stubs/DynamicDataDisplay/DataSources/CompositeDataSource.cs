@@ -1,6 +1,5 @@
 // Stand-in for the DynamicDataDisplay chart library: joins data sources item by item, so that
 // one can give X and another Y.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -8,16 +7,18 @@ namespace Microsoft.Research.DynamicDataDisplay.DataSources
 {
     public class CompositeDataSource : PointDataSource
     {
-        private readonly List<PointDataSource> sources;
-        private EventHandler dataChanged;
+        private readonly PointDataSource[] sources;
 
+        /// <summary>
+        /// A change in any of the sources is passed on as DataChanged.
+        /// </summary>
         public CompositeDataSource(params PointDataSource[] sources)
         {
-            if (sources == null || sources.Any(source => source == null))
+            this.sources = sources;
+            foreach (PointDataSource source in sources)
             {
-                throw new ArgumentNullException("sources");
+                source.DataChanged += (sender, e) => RaiseDataChanged();
             }
-            this.sources = new List<PointDataSource>(sources);
         }
 
         /// <summary>
@@ -27,65 +28,27 @@ namespace Microsoft.Research.DynamicDataDisplay.DataSources
         /// </summary>
         internal override IEnumerable<MappedPoint> GetPoints()
         {
-            List<IEnumerator<MappedPoint>> enumerators = sources.Select(source => source.GetPoints().GetEnumerator()).ToList();
-            try
+            List<List<MappedPoint>> parts = sources.Select(source => source.GetPoints().ToList()).ToList();
+            int count = parts.Min(list => list.Count);
+            for (int i = 0; i < count; ++i)
             {
-                while (enumerators.Count > 0 && enumerators.All(enumerator => enumerator.MoveNext()))
+                MappedPoint joined = new MappedPoint();
+                foreach (List<MappedPoint> list in parts)
                 {
-                    MappedPoint joined = new MappedPoint();
-                    foreach (IEnumerator<MappedPoint> enumerator in enumerators)
+                    MappedPoint part = list[i];
+                    if (part.HasX && !joined.HasX)
                     {
-                        MappedPoint part = enumerator.Current;
-                        if (part.HasX && !joined.HasX)
-                        {
-                            joined.X = part.X;
-                            joined.HasX = true;
-                        }
-                        if (part.HasY && !joined.HasY)
-                        {
-                            joined.Y = part.Y;
-                            joined.HasY = true;
-                        }
-                        joined.Values.AddRange(part.Values);
+                        joined.X = part.X;
+                        joined.HasX = true;
                     }
-                    yield return joined;
+                    if (part.HasY && !joined.HasY)
+                    {
+                        joined.Y = part.Y;
+                        joined.HasY = true;
+                    }
+                    joined.Values.AddRange(part.Values);
                 }
-            }
-            finally
-            {
-                enumerators.ForEach(enumerator => enumerator.Dispose());
-            }
-        }
-
-        /// <summary>
-        /// Raised when any of the sources changes.
-        /// </summary>
-        internal override event EventHandler DataChanged
-        {
-            add
-            {
-                if (dataChanged == null)
-                {
-                    sources.ForEach(source => source.DataChanged += Source_DataChanged);
-                }
-                dataChanged += value;
-            }
-            remove
-            {
-                dataChanged -= value;
-                if (dataChanged == null)
-                {
-                    sources.ForEach(source => source.DataChanged -= Source_DataChanged);
-                }
-            }
-        }
-
-        private void Source_DataChanged(object sender, EventArgs e)
-        {
-            EventHandler handler = dataChanged;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
+                yield return joined;
             }
         }
     }

@@ -11,15 +11,18 @@ namespace Microsoft.Research.DynamicDataDisplay.DataSources
     {
         private readonly IEnumerable<T> data;
         private readonly List<KeyValuePair<DependencyProperty, Func<T, object>>> mappings = new List<KeyValuePair<DependencyProperty, Func<T, object>>>();
-        private EventHandler dataChanged;
 
+        /// <summary>
+        /// An observable collection's changes are passed on as DataChanged.
+        /// </summary>
         public EnumerableDataSource(IEnumerable<T> data)
         {
-            if (data == null)
-            {
-                throw new ArgumentNullException("data");
-            }
             this.data = data;
+            INotifyCollectionChanged observable = data as INotifyCollectionChanged;
+            if (observable != null)
+            {
+                observable.CollectionChanged += (sender, e) => RaiseDataChanged();
+            }
         }
 
         public Func<T, double> XMapping { get; set; }
@@ -27,8 +30,8 @@ namespace Microsoft.Research.DynamicDataDisplay.DataSources
         public Func<T, double> YMapping { get; set; }
 
         /// <summary>
-        /// Gives both coordinates. XMapping and YMapping, when also set, override its parts. A
-        /// source of Points with no mapping at all uses the points as they are.
+        /// Gives both coordinates, in place of XMapping and YMapping. A source of Points with no
+        /// mapping at all uses the points as they are.
         /// </summary>
         public Func<T, Point> XYMapping { get; set; }
 
@@ -43,26 +46,22 @@ namespace Microsoft.Research.DynamicDataDisplay.DataSources
         /// </summary>
         public void AddMapping(DependencyProperty property, Func<T, object> mapping)
         {
-            if (property == null)
-            {
-                throw new ArgumentNullException("property");
-            }
-            if (mapping == null)
-            {
-                throw new ArgumentNullException("mapping");
-            }
             mappings.Add(new KeyValuePair<DependencyProperty, Func<T, object>>(property, mapping));
         }
 
         internal override IEnumerable<MappedPoint> GetPoints()
         {
-            bool identity = XYMapping == null && XMapping == null && YMapping == null && typeof(T) == typeof(Point);
+            Func<T, Point> xyMapping = XYMapping;
+            if (xyMapping == null && XMapping == null && YMapping == null)
+            {
+                xyMapping = item => (Point)(object)item;
+            }
             foreach (T item in data)
             {
                 MappedPoint point = new MappedPoint();
-                if (XYMapping != null || identity)
+                if (xyMapping != null)
                 {
-                    Point xy = (XYMapping != null) ? XYMapping(item) : (Point)(object)item;
+                    Point xy = xyMapping(item);
                     point.X = xy.X;
                     point.Y = xy.Y;
                     point.HasX = true;
@@ -83,40 +82,6 @@ namespace Microsoft.Research.DynamicDataDisplay.DataSources
                     point.Values.Add(new KeyValuePair<DependencyProperty, object>(mapping.Key, mapping.Value(item)));
                 }
                 yield return point;
-            }
-        }
-
-        /// <summary>
-        /// The source listens to an observable collection only while someone listens to it.
-        /// </summary>
-        internal override event EventHandler DataChanged
-        {
-            add
-            {
-                INotifyCollectionChanged observable = data as INotifyCollectionChanged;
-                if (dataChanged == null && observable != null)
-                {
-                    observable.CollectionChanged += Data_CollectionChanged;
-                }
-                dataChanged += value;
-            }
-            remove
-            {
-                dataChanged -= value;
-                INotifyCollectionChanged observable = data as INotifyCollectionChanged;
-                if (dataChanged == null && observable != null)
-                {
-                    observable.CollectionChanged -= Data_CollectionChanged;
-                }
-            }
-        }
-
-        private void Data_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            EventHandler handler = dataChanged;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
             }
         }
     }

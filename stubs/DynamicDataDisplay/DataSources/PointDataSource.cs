@@ -10,10 +10,6 @@ namespace Microsoft.Research.DynamicDataDisplay.DataSources
     /// </summary>
     public abstract class PointDataSource
     {
-        internal PointDataSource()
-        {
-        }
-
         /// <summary>
         /// One mapped point per item, read afresh on each call.
         /// </summary>
@@ -22,7 +18,12 @@ namespace Microsoft.Research.DynamicDataDisplay.DataSources
         /// <summary>
         /// Raised when the underlying collection reports a change.
         /// </summary>
-        internal abstract event EventHandler DataChanged;
+        internal event EventHandler DataChanged;
+
+        internal void RaiseDataChanged()
+        {
+            DataChanged?.Invoke(this, EventArgs.Empty);
+        }
     }
 
     /// <summary>

@@ -8,6 +8,9 @@ namespace Microsoft.Research.DynamicDataDisplay.ViewportRestrictions
     {
         private double minHeight;
 
+        /// <summary>
+        /// May change while the restriction is in a viewport, which then applies it again.
+        /// </summary>
         public double MinHeight
         {
             get { return minHeight; }

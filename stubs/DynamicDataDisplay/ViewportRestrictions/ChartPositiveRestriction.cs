@@ -6,26 +6,19 @@ namespace Microsoft.Research.DynamicDataDisplay.ViewportRestrictions
 {
     public class ChartPositiveRestriction : ViewportRestriction
     {
-        private double minY;
-
-        public double MinY
-        {
-            get { return minY; }
-            set
-            {
-                minY = value;
-                RaiseChanged();
-            }
-        }
+        /// <summary>
+        /// Set before the restriction is added to a viewport.
+        /// </summary>
+        public double MinY { get; set; }
 
         /// <summary>
         /// A rectangle reaching below MinY is moved up; its height is kept.
         /// </summary>
         internal override Rect Apply(Rect visible, Rect screen)
         {
-            if (visible.Y < minY)
+            if (visible.Y < MinY)
             {
-                visible.Y = minY;
+                visible.Y = MinY;
             }
             return visible;
         }

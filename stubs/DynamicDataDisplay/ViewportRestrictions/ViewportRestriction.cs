@@ -7,10 +7,6 @@ namespace Microsoft.Research.DynamicDataDisplay.ViewportRestrictions
 {
     public abstract class ViewportRestriction
     {
-        internal ViewportRestriction()
-        {
-        }
-
         /// <summary>
         /// Raised when a setting changes, so the viewport applies its restrictions again.
         /// </summary>
@@ -21,12 +17,9 @@ namespace Microsoft.Research.DynamicDataDisplay.ViewportRestrictions
         /// </summary>
         internal abstract Rect Apply(Rect visible, Rect screen);
 
-        internal void RaiseChanged()
+        protected void RaiseChanged()
         {
-            if (Changed != null)
-            {
-                Changed(this, EventArgs.Empty);
-            }
+            Changed?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -22,81 +22,53 @@ namespace RSG.Configuration
     ///   &lt;/Bugstar&gt;
     /// &lt;/Application&gt;
     /// </code>
-    /// Every element is optional.
+    /// Every element is optional; a ComponentId that is not a number counts as none.
     /// </summary>
     public static class ConfigFactory
     {
         /// <summary>
-        /// Loads the file. A file that cannot be read or parsed is logged and gives settings with
-        /// nothing in them, so a broken file never stops the tool.
+        /// Loads the file. A file without a Bugstar element gives null, like a missing file; a
+        /// file that cannot be read or parsed is logged and gives null too, so a broken file never
+        /// stops the tool.
         /// </summary>
         public static IApplication LoadApplication(string filename)
         {
-            if (filename == null)
-            {
-                throw new ArgumentNullException(nameof(filename));
-            }
             try
             {
-                XElement root = XDocument.Load(filename).Root;
-                XElement bugstar = (root != null) ? root.Element("Bugstar") : null;
+                XElement bugstar = XDocument.Load(filename).Root.Element("Bugstar");
                 if (bugstar == null)
                 {
-                    return new ApplicationConfig(new string[0], new string[0], null, null);
+                    return null;
                 }
-
                 uint componentId;
-                string componentText = Text(bugstar.Element("ComponentId"));
-                uint? component = null;
-                if (componentText != null)
+                bool hasComponent = UInt32.TryParse(Text(bugstar.Element("ComponentId")), NumberStyles.Integer, CultureInfo.InvariantCulture, out componentId);
+                return new ApplicationConfig
                 {
-                    if (UInt32.TryParse(componentText, NumberStyles.Integer, CultureInfo.InvariantCulture, out componentId))
-                    {
-                        component = componentId;
-                    }
-                    else
-                    {
-                        LogFactory.ApplicationLog.Warning(String.Format("{0}: ComponentId '{1}' is not a number and was ignored.", filename, componentText));
-                    }
-                }
-
-                return new ApplicationConfig(
-                    bugstar.Elements("CC").Select(Text).Where(t => t != null).ToList(),
-                    bugstar.Elements("Tag").Select(Text).Where(t => t != null).ToList(),
-                    Text(bugstar.Element("Owner")),
-                    component);
+                    DefaultBugCCList = bugstar.Elements("CC").Select(Text).Where(t => t != null).ToList(),
+                    BugstarTags = bugstar.Elements("Tag").Select(Text).Where(t => t != null).ToList(),
+                    DefaultBugOwner = Text(bugstar.Element("Owner")),
+                    BugstarComponentId = hasComponent ? componentId : (uint?)null,
+                };
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is XmlException)
             {
                 LogFactory.ApplicationLog.ToolException(ex, String.Format("Could not load the application settings '{0}'.", filename));
-                return new ApplicationConfig(new string[0], new string[0], null, null);
+                return null;
             }
         }
 
         private static string Text(XElement element)
         {
-            if (element == null)
-            {
-                return null;
-            }
-            string value = element.Value.Trim();
+            string value = (element != null) ? element.Value.Trim() : String.Empty;
             return (value.Length > 0) ? value : null;
         }
 
         private sealed class ApplicationConfig : IApplication
         {
-            public IReadOnlyList<string> DefaultBugCCList { get; private set; }
-            public IReadOnlyList<string> BugstarTags { get; private set; }
-            public string DefaultBugOwner { get; private set; }
-            public uint? BugstarComponentId { get; private set; }
-
-            public ApplicationConfig(IReadOnlyList<string> ccList, IReadOnlyList<string> tags, string owner, uint? componentId)
-            {
-                DefaultBugCCList = ccList;
-                BugstarTags = tags;
-                DefaultBugOwner = owner;
-                BugstarComponentId = componentId;
-            }
+            public IReadOnlyList<string> DefaultBugCCList { get; set; }
+            public IReadOnlyList<string> BugstarTags { get; set; }
+            public string DefaultBugOwner { get; set; }
+            public uint? BugstarComponentId { get; set; }
         }
     }
 }

@@ -10,11 +10,10 @@ using RSG.Editor.Controls.Direct3D.View;
 namespace RSG.Editor.Controls.Direct3D.ViewModel
 {
     /// <summary>
-    /// Which way y grows on the screen for meshes and text.
+    /// Which way y grows on the screen for meshes and text; this stand-in draws top-down only.
     /// </summary>
     public enum ProjectionYType
     {
-        BottomUp,
         TopDown
     }
 
@@ -27,38 +26,26 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
         #region Fields
         private readonly Dictionary<Color, SolidColorBrush> brushes = new Dictionary<Color, SolidColorBrush>();
         private readonly Dictionary<Color, Pen> pens = new Dictionary<Color, Pen>();
-        private readonly List<TextItem> queuedText = new List<TextItem>();
+        private readonly List<KeyValuePair<FormattedText, Point>> queuedText = new List<KeyValuePair<FormattedText, Point>>();
         private readonly Typeface typeface = new Typeface(SystemFonts.MessageFontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal);
         private DrawingContext context;
         private Size frameSize;
-        private double pixelsPerDip = 1.0;
-        private bool isManualRefresh;
+        private double pixelsPerDip;
         #endregion
 
-        internal Direct3DViewModel(Direct3DManager manager)
+        internal Direct3DViewModel()
         {
-            D3DManager = manager;
-            ProjectionY = ProjectionYType.BottomUp;
+            D3DManager = new Direct3DManager();
         }
 
         #region Properties
         public Direct3DManager D3DManager { get; private set; }
 
         /// <summary>
-        /// When true the view draws only when Refresh is called.
+        /// When true the view draws only when Refresh is called, which is how this stand-in
+        /// always draws.
         /// </summary>
-        public bool IsManualRefresh
-        {
-            get { return isManualRefresh; }
-            set
-            {
-                isManualRefresh = value;
-                if (RefreshModeChanged != null)
-                {
-                    RefreshModeChanged();
-                }
-            }
-        }
+        public bool IsManualRefresh { get; set; }
 
         public ProjectionYType ProjectionY { get; set; }
 
@@ -71,7 +58,6 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
         #region Events
         public event Action DeviceReset;
         internal event Action RefreshRequested;
-        internal event Action RefreshModeChanged;
         #endregion
 
         #region Methods
@@ -80,29 +66,12 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
         /// </summary>
         public void Refresh()
         {
-            if (RefreshRequested != null)
-            {
-                RefreshRequested();
-            }
+            RefreshRequested();
         }
 
-        /// <summary>
-        /// A null mesh draws nothing.
-        /// </summary>
         public void DrawMesh(Mesh2D mesh)
         {
-            EnsureInFrame();
-            if (mesh == null)
-            {
-                return;
-            }
-            if (mesh.Device != null && mesh.Device != this)
-            {
-                throw new InvalidOperationException("The mesh was frozen for another view.");
-            }
-
             Matrix matrix = mesh.WorldTransform * GetProjection(mesh.Projection);
-            bool axisAligned = matrix.M12 == 0 && matrix.M21 == 0;
             Rect bounds = new Rect(frameSize);
 
             foreach (MeshPrimitive primitive in mesh.Primitives)
@@ -118,24 +87,25 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
                 {
                     case MeshPrimitiveKind.Quad:
                         {
-                            if (axisAligned)
+                            // The transforms only scale and move, so a quad stays a rectangle.
+                            Rect rect = Rect.Transform(primitive.Rect, matrix);
+                            if (rect.IntersectsWith(bounds))
                             {
-                                Rect rect = Rect.Transform(primitive.Rect, matrix);
-                                if (rect.IntersectsWith(bounds))
-                                {
-                                    context.DrawRectangle(GetBrush(color), null, rect);
-                                }
-                            }
-                            else
-                            {
-                                Rect rect = primitive.Rect;
-                                DrawPolygon(GetBrush(color), matrix, rect.TopLeft, rect.TopRight, rect.BottomRight, rect.BottomLeft);
+                                context.DrawRectangle(GetBrush(color), null, rect);
                             }
                         } break;
 
                     case MeshPrimitiveKind.Triangle:
                         {
-                            DrawPolygon(GetBrush(color), matrix, primitive.A, primitive.B, primitive.C);
+                            StreamGeometry geometry = new StreamGeometry();
+                            using (StreamGeometryContext ctx = geometry.Open())
+                            {
+                                ctx.BeginFigure(matrix.Transform(primitive.A), true, true);
+                                ctx.LineTo(matrix.Transform(primitive.B), false, false);
+                                ctx.LineTo(matrix.Transform(primitive.C), false, false);
+                            }
+                            geometry.Freeze();
+                            context.DrawGeometry(GetBrush(color), null, geometry);
                         } break;
 
                     case MeshPrimitiveKind.Line:
@@ -151,21 +121,26 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
         /// zero the text is aligned inside [x, x + width] and cut with an ellipsis; otherwise it
         /// is aligned on the point itself.
         /// </summary>
-        public void DrawText(string text, Color color, Point position, HorizontalAlignment alignment = HorizontalAlignment.Left, int width = 0)
+        public void DrawText(string text, Color color, Point position, HorizontalAlignment alignment, int width)
         {
-            EnsureInFrame();
             if (String.IsNullOrEmpty(text))
             {
                 return;
             }
-            queuedText.Add(new TextItem()
+            FormattedText formatted = new FormattedText(text, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight,
+                typeface, TextSize, GetBrush(color), pixelsPerDip);
+            formatted.MaxLineCount = 1;
+            if (width > 0)
             {
-                Text = text,
-                Color = color,
-                Position = position,
-                Alignment = alignment,
-                Width = width
-            });
+                formatted.MaxTextWidth = width;
+                formatted.Trimming = TextTrimming.CharacterEllipsis;
+                formatted.TextAlignment = (alignment == HorizontalAlignment.Center) ? TextAlignment.Center : TextAlignment.Left;
+            }
+            else if (alignment == HorizontalAlignment.Center)
+            {
+                position.X -= formatted.Width * 0.5;
+            }
+            queuedText.Add(new KeyValuePair<FormattedText, Point>(formatted, position));
         }
 
         /// <summary>
@@ -173,30 +148,9 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
         /// </summary>
         public void FlushText()
         {
-            EnsureInFrame();
-            Matrix projection = GetProjection(ProjectionType.PixelSpace);
-            foreach (TextItem item in queuedText)
+            foreach (KeyValuePair<FormattedText, Point> text in queuedText)
             {
-                FormattedText formatted = new FormattedText(item.Text, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight,
-                    typeface, TextSize, GetBrush(item.Color), pixelsPerDip);
-                formatted.MaxLineCount = 1;
-
-                Point origin = projection.Transform(item.Position);
-                if (item.Width > 0)
-                {
-                    formatted.MaxTextWidth = item.Width;
-                    formatted.Trimming = TextTrimming.CharacterEllipsis;
-                    formatted.TextAlignment = ToTextAlignment(item.Alignment);
-                }
-                else if (item.Alignment == HorizontalAlignment.Center)
-                {
-                    origin.X -= formatted.Width * 0.5;
-                }
-                else if (item.Alignment == HorizontalAlignment.Right)
-                {
-                    origin.X -= formatted.Width;
-                }
-                context.DrawText(formatted, origin);
+                context.DrawText(text.Key, text.Value);
             }
             queuedText.Clear();
         }
@@ -211,59 +165,19 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
             queuedText.Clear();
         }
 
-        internal void EndFrame()
-        {
-            context = null;
-            queuedText.Clear();
-        }
-
         internal void OnDeviceReset()
         {
-            if (DeviceReset != null)
-            {
-                DeviceReset();
-            }
+            DeviceReset?.Invoke();
         }
         #endregion
 
         #region Private Methods
-        private void EnsureInFrame()
-        {
-            if (context == null)
-            {
-                throw new InvalidOperationException("Drawing is only possible inside the view's update and render callbacks.");
-            }
-        }
-
         /// <summary>
-        /// Normalized space maps 0..1 onto the view; pixel space is the view's pixels. BottomUp
-        /// flips y so that 0 is the bottom edge.
+        /// Normalized space maps 0..1 onto the view; pixel space is the view's pixels.
         /// </summary>
         private Matrix GetProjection(ProjectionType type)
         {
-            Matrix matrix = (type == ProjectionType.Normalized)
-                ? new Matrix(frameSize.Width, 0, 0, frameSize.Height, 0, 0)
-                : Matrix.Identity;
-            if (ProjectionY == ProjectionYType.BottomUp)
-            {
-                matrix = matrix * new Matrix(1, 0, 0, -1, 0, frameSize.Height);
-            }
-            return matrix;
-        }
-
-        private void DrawPolygon(Brush brush, Matrix matrix, params Point[] points)
-        {
-            StreamGeometry geometry = new StreamGeometry();
-            using (StreamGeometryContext ctx = geometry.Open())
-            {
-                ctx.BeginFigure(matrix.Transform(points[0]), true, true);
-                for (int i = 1; i < points.Length; ++i)
-                {
-                    ctx.LineTo(matrix.Transform(points[i]), false, false);
-                }
-            }
-            geometry.Freeze();
-            context.DrawGeometry(brush, null, geometry);
+            return (type == ProjectionType.Normalized) ? new Matrix(frameSize.Width, 0, 0, frameSize.Height, 0, 0) : Matrix.Identity;
         }
 
         private SolidColorBrush GetBrush(Color color)
@@ -289,28 +203,6 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
             }
             return pen;
         }
-
-        private static TextAlignment ToTextAlignment(HorizontalAlignment alignment)
-        {
-            switch (alignment)
-            {
-                case HorizontalAlignment.Center:
-                    return TextAlignment.Center;
-                case HorizontalAlignment.Right:
-                    return TextAlignment.Right;
-                default:
-                    return TextAlignment.Left;
-            }
-        }
         #endregion
-
-        private class TextItem
-        {
-            public string Text { get; set; }
-            public Color Color { get; set; }
-            public Point Position { get; set; }
-            public HorizontalAlignment Alignment { get; set; }
-            public int Width { get; set; }
-        }
     }
 }

@@ -38,11 +38,9 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
     /// </summary>
     public class Mesh2D
     {
-        internal Mesh2D(Direct3DViewModel device, List<MeshPrimitive> primitives)
+        internal Mesh2D(List<MeshPrimitive> primitives)
         {
-            Device = device;
             Primitives = primitives;
-            Projection = ProjectionType.Normalized;
             WorldTransform = Matrix.Identity;
         }
 
@@ -55,8 +53,7 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
 
         public Matrix WorldTransform { get; set; }
 
-        internal Direct3DViewModel Device { get; set; }
-        internal List<MeshPrimitive> Primitives { get; set; }
+        internal List<MeshPrimitive> Primitives { get; private set; }
     }
 
     /// <summary>
@@ -69,7 +66,7 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
         /// Capacity is the number of vertices room is kept for at first (four per quad).
         /// </summary>
         public DynamicMesh2D(int capacity)
-            : base(null, new List<MeshPrimitive>(System.Math.Max(capacity / 4, 0)))
+            : base(new List<MeshPrimitive>(capacity / 4))
         {
         }
     }

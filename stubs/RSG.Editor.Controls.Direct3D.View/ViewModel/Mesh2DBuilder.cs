@@ -1,6 +1,5 @@
 // Stand-in for the maker's Direct3D view (a renderer): collects coloured quads, triangles and
 // lines and freezes them into a Mesh2D.
-using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
@@ -16,7 +15,7 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
         /// </summary>
         public Mesh2DBuilder(int capacity)
         {
-            primitives = new List<MeshPrimitive>(System.Math.Max(capacity / 4, 0));
+            primitives = new List<MeshPrimitive>(capacity / 4);
         }
 
         public void AddQuad(Rect rect, Color color)
@@ -34,10 +33,6 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
         /// </summary>
         public void AddTriangle(Point[] points, Color color)
         {
-            if (points == null || points.Length != 3)
-            {
-                throw new ArgumentException("A triangle needs exactly three points.", "points");
-            }
             AddTriangle(points[0], points[1], points[2], color);
         }
 
@@ -55,15 +50,12 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
         }
 
         /// <summary>
-        /// Hands what was added to a new mesh for the device and leaves the builder empty.
+        /// Hands what was added to a new mesh and leaves the builder empty. The primitives need no
+        /// device resources in this stand-in, so the device is not kept.
         /// </summary>
         public Mesh2D Freeze(Direct3DViewModel device)
         {
-            if (device == null)
-            {
-                throw new ArgumentNullException("device");
-            }
-            Mesh2D mesh = new Mesh2D(device, primitives);
+            Mesh2D mesh = new Mesh2D(primitives);
             primitives = new List<MeshPrimitive>(primitives.Count);
             return mesh;
         }
@@ -74,15 +66,6 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
         /// </summary>
         public void Freeze(Direct3DViewModel device, Mesh2D mesh)
         {
-            if (device == null)
-            {
-                throw new ArgumentNullException("device");
-            }
-            if (!(mesh is DynamicMesh2D))
-            {
-                throw new ArgumentException("Only a DynamicMesh2D can be refilled.", "mesh");
-            }
-            mesh.Device = device;
             mesh.Primitives.Clear();
             mesh.Primitives.AddRange(primitives);
             primitives.Clear();

@@ -7,8 +7,8 @@ namespace RSG.Editor.Controls.Themes
 {
     /// <summary>
     /// Keys for FindResource. RsBasicApplication puts the brushes into the application's
-    /// resources and RsMainWindow into its own, so the keys are found from any element, whether
-    /// or not it is in a window yet. Every brush is a frozen SolidColorBrush.
+    /// resources, so the keys are found from any element, whether or not it is in a window yet.
+    /// Every brush is a frozen SolidColorBrush.
     /// </summary>
     public static class ThemeBrushes
     {

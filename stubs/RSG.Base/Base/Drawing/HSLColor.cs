@@ -2,8 +2,7 @@
 namespace RSG.Base.Drawing
 {
     /// <summary>
-    /// Hue, saturation and luminance, each from 0 to 1. Hue wraps around (1.25 is 0.25); the
-    /// other two are clamped to the range.
+    /// Hue, saturation and luminance, each from 0 to 1.
     /// </summary>
     public struct HSLColor
     {
@@ -14,10 +13,9 @@ namespace RSG.Base.Drawing
         public HSLColor(double hue, double saturation, double luminance)
             : this()
         {
-            hue = hue % 1.0;
-            Hue = (hue < 0.0) ? hue + 1.0 : hue;
-            Saturation = System.Math.Max(0.0, System.Math.Min(1.0, saturation));
-            Luminance = System.Math.Max(0.0, System.Math.Min(1.0, luminance));
+            Hue = hue;
+            Saturation = saturation;
+            Luminance = luminance;
         }
     }
 }

@@ -25,12 +25,6 @@ namespace RSG.Base.Drawing
         {
             double l = hsl.Luminance;
             double s = hsl.Saturation;
-            if (s <= 0.0)
-            {
-                byte grey = ToByte(l);
-                return new RGBColor(grey, grey, grey);
-            }
-
             double q = (l < 0.5) ? l * (1.0 + s) : l + s - l * s;
             double p = 2.0 * l - q;
             double h = hsl.Hue;
@@ -67,7 +61,7 @@ namespace RSG.Base.Drawing
 
         private static byte ToByte(double channel)
         {
-            return (byte)System.Math.Round(System.Math.Max(0.0, System.Math.Min(1.0, channel)) * 255.0);
+            return (byte)System.Math.Round(channel * 255.0);
         }
     }
 }

@@ -11,14 +11,6 @@ namespace RSG.Base.Extensions
         /// </summary>
         public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
         {
-            if (items == null)
-            {
-                throw new ArgumentNullException(nameof(items));
-            }
-            if (action == null)
-            {
-                throw new ArgumentNullException(nameof(action));
-            }
             foreach (T item in items)
             {
                 action(item);
@@ -31,14 +23,6 @@ namespace RSG.Base.Extensions
         /// </summary>
         public static void AddMany<T>(this ICollection<T> collection, IEnumerable<T> items)
         {
-            if (collection == null)
-            {
-                throw new ArgumentNullException(nameof(collection));
-            }
-            if (items == null)
-            {
-                throw new ArgumentNullException(nameof(items));
-            }
             foreach (T item in items)
             {
                 collection.Add(item);

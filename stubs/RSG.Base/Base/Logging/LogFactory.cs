@@ -1,7 +1,6 @@
 // Stand-in for the maker's RSG.Base library: the application log, a real text file that is written
 // as the application runs and can be attached to bug reports.
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 
@@ -9,8 +8,7 @@ namespace RSG.Base.Logging
 {
     /// <summary>
     /// Owns the application log. The log file is created on first use in
-    /// %LOCALAPPDATA%\RSG\Logs (the temp folder when that cannot be made) and is named after the
-    /// entry assembly; a second running instance gets its process id appended to the name.
+    /// %LOCALAPPDATA%\RSG\Logs and is named after the entry assembly.
     /// </summary>
     public static class LogFactory
     {
@@ -28,7 +26,9 @@ namespace RSG.Base.Logging
                 {
                     if (applicationLog == null)
                     {
-                        applicationLog = FileLog.Open(GetLogDirectory(), GetApplicationName());
+                        string directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RSG", "Logs");
+                        Directory.CreateDirectory(directory);
+                        applicationLog = new FileLog(Path.Combine(directory, ApplicationName + ".log"));
                         AppDomain.CurrentDomain.ProcessExit += (sender, e) => applicationLog.Flush();
                     }
                     return applicationLog;
@@ -45,47 +45,19 @@ namespace RSG.Base.Logging
         }
 
         /// <summary>
+        /// The name of the running application: its entry assembly's name (e.g. "Profiler").
+        /// </summary>
+        internal static string ApplicationName
+        {
+            get { return Assembly.GetEntryAssembly().GetName().Name; }
+        }
+
+        /// <summary>
         /// Writes everything logged so far to the file, so that it can be read or copied whole.
         /// </summary>
         public static void FlushApplicationLog()
         {
             ApplicationLog.Flush();
-        }
-
-        private static string GetApplicationName()
-        {
-            Assembly entry = Assembly.GetEntryAssembly();
-            if (entry != null)
-            {
-                return entry.GetName().Name;
-            }
-            using (Process process = Process.GetCurrentProcess())
-            {
-                return process.ProcessName;
-            }
-        }
-
-        private static string GetLogDirectory()
-        {
-            try
-            {
-                string localData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                if (!String.IsNullOrEmpty(localData))
-                {
-                    string directory = Path.Combine(localData, "RSG", "Logs");
-                    Directory.CreateDirectory(directory);
-                    return directory;
-                }
-            }
-            catch (IOException)
-            {
-            }
-            catch (UnauthorizedAccessException)
-            {
-            }
-            string temp = Path.Combine(Path.GetTempPath(), "RSG", "Logs");
-            Directory.CreateDirectory(temp);
-            return temp;
         }
     }
 }

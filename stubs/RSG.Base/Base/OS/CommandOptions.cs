@@ -18,71 +18,37 @@ namespace RSG.Base.OS
 
         public CommandOptions(IEnumerable<LongOption> options, IEnumerable<string> args)
         {
-            Dictionary<string, LongOption> known = new Dictionary<string, LongOption>(StringComparer.OrdinalIgnoreCase);
-            foreach (LongOption option in options)
-            {
-                known[option.Name] = option;
-            }
-
+            Dictionary<string, LongOption> known = options.ToDictionary(o => o.Name, StringComparer.OrdinalIgnoreCase);
             string[] list = args.ToArray();
-            for (int i = 0; i < list.Length; ++i)
+            for (int i = 0; i < list.Length && list[i] != "--"; ++i)
             {
-                string arg = list[i];
-                if (arg == "--")
-                {
-                    break;
-                }
-                if (!IsOption(arg))
+                if (list[i].Length < 2 || list[i][0] != '-')
                 {
                     continue;
                 }
 
-                string name = arg.TrimStart('-');
-                string inlineValue = null;
-                int equals = name.IndexOf('=');
-                if (equals >= 0)
-                {
-                    inlineValue = name.Substring(equals + 1);
-                    name = name.Substring(0, equals);
-                }
-
+                string[] parts = list[i].TrimStart('-').Split(new[] { '=' }, 2);
                 LongOption option;
-                if (!known.TryGetValue(name, out option))
+                if (!known.TryGetValue(parts[0], out option))
                 {
-                    LogFactory.ApplicationLog.Warning(String.Format("Unknown command-line option '{0}' ignored. Known options: {1}", arg, Describe(known.Values)));
-                    continue;
+                    string knownText = String.Join("; ", known.Values.Select(o => String.Format("--{0} ({1})", o.Name, o.Description)));
+                    LogFactory.ApplicationLog.Warning(String.Format("Unknown command-line option '{0}' ignored. Known options: {1}", list[i], knownText));
                 }
-
-                switch (option.HasArg)
+                else if (option.HasArg == LongOption.ArgType.None)
                 {
-                    case LongOption.ArgType.None:
-                        if (inlineValue != null)
-                        {
-                            LogFactory.ApplicationLog.Warning(String.Format("Option '{0}' takes no value; '{1}' ignored.", option.Name, inlineValue));
-                        }
-                        values[option.Name] = true;
-                        break;
-                    case LongOption.ArgType.Required:
-                        if (inlineValue == null && i + 1 < list.Length && list[i + 1] != "--")
-                        {
-                            inlineValue = list[++i];
-                        }
-                        if (inlineValue == null)
-                        {
-                            LogFactory.ApplicationLog.Warning(String.Format("Option '{0}' needs a value and was ignored.", option.Name));
-                        }
-                        else
-                        {
-                            values[option.Name] = inlineValue;
-                        }
-                        break;
-                    case LongOption.ArgType.Optional:
-                        if (inlineValue == null && i + 1 < list.Length && !IsOption(list[i + 1]) && list[i + 1] != "--")
-                        {
-                            inlineValue = list[++i];
-                        }
-                        values[option.Name] = (object)inlineValue ?? true;
-                        break;
+                    values[option.Name] = true;
+                }
+                else if (parts.Length > 1)
+                {
+                    values[option.Name] = parts[1];
+                }
+                else if (i + 1 < list.Length && list[i + 1] != "--")
+                {
+                    values[option.Name] = list[++i];
+                }
+                else
+                {
+                    LogFactory.ApplicationLog.Warning(String.Format("Option '{0}' needs a value and was ignored.", option.Name));
                 }
             }
         }
@@ -96,28 +62,11 @@ namespace RSG.Base.OS
         }
 
         /// <summary>
-        /// The option's value: the string given for it, or true for an option given without a
-        /// value. Null when the option was not given.
+        /// The value of an option that was given: the string given for it, or true for a flag.
         /// </summary>
         public object this[string name]
         {
-            get
-            {
-                object value;
-                return values.TryGetValue(name, out value) ? value : null;
-            }
-        }
-
-        private static string Describe(IEnumerable<LongOption> options)
-        {
-            string text = String.Join("; ", options.Select(o => String.Format("--{0}{1} ({2})", o.Name, (o.HasArg == LongOption.ArgType.None) ? String.Empty : " value", o.Description)));
-            return (text.Length > 0) ? text : "none";
-        }
-
-        private static bool IsOption(string arg)
-        {
-            // "-" alone and negative numbers are values, not options.
-            return arg.Length > 1 && arg[0] == '-' && arg != "--" && !Char.IsDigit(arg[1]) && arg[1] != '.';
+            get { return values[name]; }
         }
     }
 }

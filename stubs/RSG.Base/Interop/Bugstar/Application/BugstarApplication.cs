@@ -14,8 +14,6 @@ namespace RSG.Interop.Bugstar.Application
 {
     public class BugstarApplication
     {
-        private const string BugFileName = "bug.xml";
-
         /// <summary>
         /// The stand-in service is always there.
         /// </summary>
@@ -25,95 +23,46 @@ namespace RSG.Interop.Bugstar.Application
         }
 
         /// <summary>
-        /// Writes the bug and its attachments to a new folder and returns the folder's path.
-        /// Attached files that do not exist are noted in bug.xml and skipped; attached files are
-        /// read with full sharing, so a file still open for writing (the application log) is copied
-        /// as it is.
+        /// Writes the bug and its attachments, each under its own file name, to a new folder and
+        /// returns the folder's path. Attached files are read with full sharing, so a file still open for writing (the
+        /// application log) is copied as it is.
         /// </summary>
         public string CreateBug(PendingBug bug)
         {
-            if (bug == null)
-            {
-                throw new ArgumentNullException(nameof(bug));
-            }
-
-            string folder = CreateBugFolder();
-            HashSet<string> usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { BugFileName };
-            List<Tuple<string, string, bool>> attachments = new List<Tuple<string, string, bool>>();
+            string folder = Path.Combine(Path.GetTempPath(), "Bugstar", "Bug_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff", CultureInfo.InvariantCulture));
+            Directory.CreateDirectory(folder);
 
             foreach (string path in bug.FileAttachments)
             {
-                if (String.IsNullOrEmpty(path) || !File.Exists(path))
+                using (Stream source = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
                 {
-                    LogFactory.ApplicationLog.Warning(String.Format("Bug attachment '{0}' does not exist and was skipped.", path));
-                    attachments.Add(Tuple.Create(path ?? String.Empty, (string)null, false));
-                    continue;
+                    WriteAttachment(folder, Path.GetFileName(path), source);
                 }
-                string name = UniqueName(usedNames, Path.GetFileName(path));
-                using (FileStream source = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-                using (FileStream target = File.Create(Path.Combine(folder, name)))
-                {
-                    source.CopyTo(target);
-                }
-                attachments.Add(Tuple.Create(path, name, true));
             }
-
             foreach (KeyValuePair<string, Stream> streamed in bug.StreamedAttachments)
             {
-                string name = UniqueName(usedNames, streamed.Key);
-                using (FileStream target = File.Create(Path.Combine(folder, name)))
-                {
-                    streamed.Value.CopyTo(target);
-                }
-                attachments.Add(Tuple.Create("stream", name, true));
+                WriteAttachment(folder, streamed.Key, streamed.Value);
             }
 
-            WriteBugFile(Path.Combine(folder, BugFileName), bug, attachments);
+            WriteBugFile(Path.Combine(folder, "bug.xml"), bug);
             LogFactory.ApplicationLog.Message(String.Format("Bug '{0}' written to {1}.", bug.Summary, folder));
             return folder;
         }
 
-        private static string CreateBugFolder()
+        private static void WriteAttachment(string folder, string name, Stream data)
         {
-            string root = Path.Combine(Path.GetTempPath(), "Bugstar");
-            string stamp = "Bug_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff", CultureInfo.InvariantCulture);
-            string folder = Path.Combine(root, stamp);
-            for (int i = 2; Directory.Exists(folder); ++i)
+            using (FileStream target = File.Create(Path.Combine(folder, name)))
             {
-                folder = Path.Combine(root, String.Format(CultureInfo.InvariantCulture, "{0}_{1}", stamp, i));
+                data.CopyTo(target);
             }
-            Directory.CreateDirectory(folder);
-            return folder;
         }
 
-        /// <summary>
-        /// Makes the name safe as a file name and unlike every name already used, e.g. a second
-        /// "a.txt" becomes "a (2).txt".
-        /// </summary>
-        private static string UniqueName(HashSet<string> usedNames, string name)
-        {
-            char[] invalid = Path.GetInvalidFileNameChars();
-            string safe = new string(name.Select(c => invalid.Contains(c) ? '_' : c).ToArray()).Trim();
-            if (safe.Length == 0)
-            {
-                safe = "attachment";
-            }
-            string candidate = safe;
-            for (int i = 2; usedNames.Contains(candidate); ++i)
-            {
-                candidate = String.Format(CultureInfo.InvariantCulture, "{0} ({1}){2}", Path.GetFileNameWithoutExtension(safe), i, Path.GetExtension(safe));
-            }
-            usedNames.Add(candidate);
-            return candidate;
-        }
-
-        private static void WriteBugFile(string path, PendingBug bug, List<Tuple<string, string, bool>> attachments)
+        private static void WriteBugFile(string path, PendingBug bug)
         {
             XmlWriterSettings settings = new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) };
             using (XmlWriter writer = XmlWriter.Create(path, settings))
             {
                 writer.WriteStartElement("Bug");
-                writer.WriteAttributeString("created", DateTime.Now.ToString("o", CultureInfo.InvariantCulture));
                 WriteField(writer, "Project", bug.Project);
                 WriteField(writer, "Summary", bug.Summary);
                 WriteField(writer, "Description", bug.Description);
@@ -132,40 +81,21 @@ namespace RSG.Interop.Bugstar.Application
                 {
                     WriteField(writer, "ComponentId", bug.ComponentId.Value.ToString(CultureInfo.InvariantCulture));
                 }
-
-                writer.WriteStartElement("CCList");
-                foreach (string cc in bug.CCList)
-                {
-                    WriteField(writer, "CC", cc);
-                }
-                writer.WriteEndElement();
-
-                writer.WriteStartElement("Tags");
-                foreach (string tag in bug.Tags)
-                {
-                    WriteField(writer, "Tag", tag);
-                }
-                writer.WriteEndElement();
-
-                writer.WriteStartElement("Attachments");
-                foreach (Tuple<string, string, bool> attachment in attachments)
-                {
-                    writer.WriteStartElement("Attachment");
-                    writer.WriteAttributeString("source", attachment.Item1);
-                    if (attachment.Item3)
-                    {
-                        writer.WriteAttributeString("file", attachment.Item2);
-                    }
-                    else
-                    {
-                        writer.WriteAttributeString("missing", "true");
-                    }
-                    writer.WriteEndElement();
-                }
-                writer.WriteEndElement();
-
+                WriteList(writer, "CCList", "CC", bug.CCList);
+                WriteList(writer, "Tags", "Tag", bug.Tags);
+                WriteList(writer, "Attachments", "Attachment", bug.FileAttachments.Select(Path.GetFileName).Concat(bug.StreamedAttachments.Select(streamed => streamed.Key)));
                 writer.WriteEndElement();
             }
+        }
+
+        private static void WriteList(XmlWriter writer, string listName, string itemName, IEnumerable<string> items)
+        {
+            writer.WriteStartElement(listName);
+            foreach (string item in items)
+            {
+                WriteField(writer, itemName, item);
+            }
+            writer.WriteEndElement();
         }
 
         private static void WriteField(XmlWriter writer, string name, string value)

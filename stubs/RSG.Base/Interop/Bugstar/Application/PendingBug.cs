@@ -1,6 +1,5 @@
 // Stand-in for the maker's RSG.Interop.Bugstar library: a bug that is being put together before it
 // is handed to the bug service.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Numerics;
@@ -39,21 +38,17 @@ namespace RSG.Interop.Bugstar.Application
         /// </summary>
         public List<string> FileAttachments { get; private set; }
 
-        private readonly List<KeyValuePair<string, Stream>> streamedAttachments = new List<KeyValuePair<string, Stream>>();
-
         /// <summary>
-        /// The streamed attachments in the order they were added.
+        /// The streamed attachments, by file name, in the order they were added.
         /// </summary>
-        internal IList<KeyValuePair<string, Stream>> StreamedAttachments
-        {
-            get { return streamedAttachments; }
-        }
+        internal List<KeyValuePair<string, Stream>> StreamedAttachments { get; private set; }
 
         public PendingBug()
         {
             Tags = new List<string>();
             CCList = new List<string>();
             FileAttachments = new List<string>();
+            StreamedAttachments = new List<KeyValuePair<string, Stream>>();
         }
 
         /// <summary>
@@ -62,15 +57,7 @@ namespace RSG.Interop.Bugstar.Application
         /// </summary>
         public void AddStreamedAttachment(string name, Stream stream)
         {
-            if (String.IsNullOrWhiteSpace(name))
-            {
-                throw new ArgumentException("An attachment needs a name.", nameof(name));
-            }
-            if (stream == null)
-            {
-                throw new ArgumentNullException(nameof(stream));
-            }
-            streamedAttachments.Add(new KeyValuePair<string, Stream>(name, stream));
+            StreamedAttachments.Add(new KeyValuePair<string, Stream>(name, stream));
         }
     }
 }
