@@ -55,20 +55,31 @@ namespace Profiler.Tests
                 FrameCollection frames = new FrameCollection();
                 lock (responses)
                 {
-                    responses.ForEach(frames.Add);
+                    // NetworkBandwidthPack makes WPF colours, which do not load under Mono.
+                    responses.Where(r => r.ResponseType != (ushort)ResponseType.NetworkBandwidthPack).ToList().ForEach(frames.Add);
                 }
 
                 FrameGroup group = Assert.Single(frames.Groups);
                 Assert.Equal(new[] { "MainThread", "Subrender Thread", "Dependency 0" }, group.Board.Threads.Select(t => t.Name));
-                Assert.Equal(new[] { "AI", "Physics", "Rendering", "CPU Frame", "Update", "Physics Step", "AI Update", "Render Frame", "Draw", "Animation", "Skinning" },
+                Assert.Equal(new[] { "AI", "Physics", "Rendering", "CPU Frame", "Update", "Physics Step", "AI Update", "Render Frame", "Draw", "Animation", "Skinning", "SHADOWS Phase", "GBUF Phase" },
                              group.Board.Board.Select(d => d.Name));
 
                 int frameCount = group.Threads[0].Events.Count;
                 Assert.True(frameCount >= 3, "frames: " + frameCount);
                 Assert.All(group.Threads, thread => Assert.Equal(frameCount, thread.Events.Count));
                 Assert.Equal(new[] { "CPU Frame", "Update", "Physics", "Physics Step", "AI", "AI Update" }, group.Threads[0].Events[0].Entries.Select(e => e.Description.Name));
-                Assert.Equal(new[] { "Render Frame", "Rendering", "Draw", "Draw", "Draw" }, group.Threads[1].Events[0].Entries.Select(e => e.Description.Name));
+                Assert.Equal(new[] { "Render Frame", "Rendering", "SHADOWS Phase", "Draw", "GBUF Phase", "Draw", "Draw" }, group.Threads[1].Events[0].Entries.Select(e => e.Description.Name));
                 Assert.Equal(new[] { "Animation", "Skinning", "Skinning" }, group.Threads[2].Events[0].Entries.Select(e => e.Description.Name));
+
+                // What the HW counter line and summary, resource rows, page faults and draw-call views read.
+                Assert.Equal(new[] { "Cycles", "Cache Misses" }, group.HWEventsBoard);
+                Assert.True(group.Threads[1].HWEvents.Last().Values[1] > group.Threads[1].HWEvents.First().Values[1]);
+                ResourceList textures = Assert.Single(ResourceList.Generate(group.Threads));
+                Assert.Equal(new[] { "1 Read", "2 Write" }, textures.Accesses.Select(a => a.ThreadIndex + " " + a.Access).Distinct().OrderBy(a => a));
+                Assert.Equal(frameCount * 3, group.PageFaults.Events.Count);
+                Assert.True(group.Board.IsDrawCallStats);
+                Assert.Equal("SHADOWS Phase", group.Threads[1].Tags.Tags.OfType<TagDrawcall>().First().RenderPhase.Name);
+                Assert.Single(group.Threads[0].Events[0].Tags.OfType<TagImage>());
             }
             finally
             {

@@ -1,6 +1,7 @@
 // GameStandIn: a plain stand-in for the game, which is not rebuilt here. It plays the game's side
 // of the profiler's protocol (src/Types.cs) on loopback: the handshake, the description boards
-// and frames built from a small event list of its own (Scene.cs).
+// and frames built from a small event list of its own, with tags, hardware counters, resource
+// accesses, page faults and network traffic (Scene.cs).
 //
 // Usage: mono GameStandIn.exe [port]      (default port 31313; Enter or Ctrl+C stops it)
 using System;

@@ -1,7 +1,7 @@
 // Part of GameStandIn, a stand-in for the game (the game itself is not rebuilt here).
-// The stand-in's own small "game": three threads, a fixed list of nested events per frame, two
-// tags, and the payloads of the responses that report them (the wire format of the profiler's
-// protocol).
+// The stand-in's own small "game": three threads, a fixed list of nested events per frame, a few
+// tags, hardware counters, resource uses, page faults and network traffic, and the payloads of
+// the responses that report them (the wire format of the profiler's protocol).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,7 +51,8 @@ namespace GameStandIn
             public bool IsCategory;
         }
 
-        const int AI = 0, Physics = 1, Rendering = 2, CpuFrame = 3, Update = 4, PhysicsStep = 5, AIUpdate = 6, RenderFrame = 7, Draw = 8, Animation = 9, Skinning = 10;
+        const int AI = 0, Physics = 1, Rendering = 2, CpuFrame = 3, Update = 4, PhysicsStep = 5, AIUpdate = 6, RenderFrame = 7, Draw = 8, Animation = 9, Skinning = 10, Shadows = 11, GBuffer = 12;
+        const int RenderThreadIndex = 1, WorkerThreadIndex = 2;
 
         /// <summary>
         /// The event descriptions; an event's description index is its position here.
@@ -70,10 +71,13 @@ namespace GameStandIn
             new Description { Name = "Draw", Path = "game/render.cpp", Line = 102, Colour = 0xFF00BCD4, Category = Rendering },
             new Description { Name = "Animation", Path = "game/anim.cpp", Line = 31, Colour = 0xFF795548 },
             new Description { Name = "Skinning", Path = "game/anim.cpp", Line = 77, Colour = 0xFFCDDC39 },
+            // Render phases: the draw-call view groups them by "SHADOWS" and "GBUF" in their names.
+            new Description { Name = "SHADOWS Phase", Path = "game/render.cpp", Line = 60, Colour = 0xFF607D8B, Category = Rendering },
+            new Description { Name = "GBUF Phase", Path = "game/render.cpp", Line = 80, Colour = 0xFF009688, Category = Rendering },
         };
 
-        const int CameraPositionTag = 0, ActiveEntitiesTag = 1;
-        const byte TagTypeInt32 = 1, TagTypeVec3 = 4;
+        const int CameraPositionTag = 0, ActiveEntitiesTag = 1, DrawCallTag = 2, ScreenshotTag = 3;
+        const byte TagTypeInt32 = 1, TagTypeVec3 = 4, TagTypeDrawcall = 6, TagTypeImage = 7;
 
         /// <summary>
         /// Tag descriptions: name, group, tag type.
@@ -82,7 +86,20 @@ namespace GameStandIn
         {
             Tuple.Create("Camera Position", "Camera", TagTypeVec3),
             Tuple.Create("Active Entities", "World", TagTypeInt32),
+            Tuple.Create("Draw Call", "Render", TagTypeDrawcall),
+            Tuple.Create("Screenshot", "Render", TagTypeImage),
         };
+
+        /// <summary>
+        /// Who uses the "Textures" resource: thread, the events in which it does, and how
+        /// (Profiler.Data.ResourceAccess: 1 read, 2 write).
+        /// </summary>
+        static readonly int[][] TextureUses = { new[] { RenderThreadIndex, Draw, 1 }, new[] { WorkerThreadIndex, Skinning, 2 } };
+
+        /// <summary>
+        /// The network categories, each its name followed by its recorders' names.
+        /// </summary>
+        static readonly string[][] NetCategories = { new[] { "Entities", "Player", "Vehicles" }, new[] { "Events", "Chat" } };
 
         public static readonly Tuple<string, string>[] RunEntries =
         {
@@ -128,7 +145,9 @@ namespace GameStandIn
             {
                 new[] { RenderFrame, 2000, 30000 },
                 new[] { Rendering, 2000, 30000 },
+                new[] { Shadows, 3000, 9500 },
                 new[] { Draw, 3000, -8000 },
+                new[] { GBuffer, 10000, 29000 },
                 new[] { Draw, 10000, -16000 },
                 new[] { Draw, 18000, -26000 },
             },
@@ -233,7 +252,7 @@ namespace GameStandIn
             {
                 w.Write(Frequency);
                 w.Write(MainThreadIndex);
-                w.Write((byte)0);
+                w.Write((byte)1); // draw-call statistics on
                 w.Write(Descriptions.Length);
                 foreach (Description d in Descriptions)
                 {
@@ -307,7 +326,8 @@ namespace GameStandIn
         }
 
         /// <summary>
-        /// The main thread's tags of a frame: the camera moving on a circle, and an entity count.
+        /// The main thread's tags of a frame: the camera moving on a circle, an entity count and the
+        /// screenshot.
         /// </summary>
         public static byte[] TagsPack(int frameIndex, long frameStart)
         {
@@ -315,7 +335,7 @@ namespace GameStandIn
             {
                 double angle = frameIndex * 0.05;
                 w.Write(MainThreadIndex);
-                w.Write(2);
+                w.Write(3);
                 w.Write(CameraPositionTag);
                 w.Write(frameStart + 6000);
                 w.Write((float)(100 * Math.Cos(angle)));
@@ -324,8 +344,52 @@ namespace GameStandIn
                 w.Write(ActiveEntitiesTag);
                 w.Write(frameStart + 6000);
                 w.Write(ActiveEntities(frameIndex));
+                w.Write(ScreenshotTag);
+                w.Write(frameStart + 6000);
+                w.Write(Screenshot.Length);
+                w.Write(Screenshot);
             });
         }
+
+        /// <summary>
+        /// The render thread's tags of a frame: a draw call at the start of each Draw, in the
+        /// render phase around it.
+        /// </summary>
+        public static byte[] RenderTagsPack(int frameIndex, long frameStart)
+        {
+            return Build(w =>
+            {
+                List<Event> events = FrameEvents(RenderThreadIndex, frameIndex, frameStart);
+                List<Event> draws = events.Where(e => e.Description == Draw).ToList();
+                w.Write(RenderThreadIndex);
+                w.Write(draws.Count);
+                for (int index = 0; index < draws.Count; ++index)
+                {
+                    Event draw = draws[index];
+                    w.Write(DrawCallTag);
+                    w.Write(draw.Start + 100);
+                    w.Write((byte)(index % 2 == 0 ? 1 : 3)); // Indexed, IndexedInstanced
+                    w.Write((UInt32)(1000 * (index + 1) + frameIndex % 100));
+                    w.Write((UInt64)(100 + index));
+                    w.Write(10.0f * index);
+                    w.Write(0.0f);
+                    w.Write(5.0f);
+                    w.Write(events.First(e => (e.Description == Shadows || e.Description == GBuffer) && e.Contains(draw.Start)).Description);
+                }
+            });
+        }
+
+        /// <summary>
+        /// The screenshot: a blank grey 16x9 PNG (8-bit greyscale).
+        /// </summary>
+        static readonly byte[] Screenshot =
+        {
+            0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0x00, 0x00, 0x00, 0x0D, 0x49, 0x48, 0x44, 0x52,
+            0x00, 0x00, 0x00, 0x10, 0x00, 0x00, 0x00, 0x09, 0x08, 0x00, 0x00, 0x00, 0x00, 0x1E, 0x41, 0xF3,
+            0xEE, 0x00, 0x00, 0x00, 0x0F, 0x49, 0x44, 0x41, 0x54, 0x78, 0xDA, 0x63, 0x68, 0x40, 0x03, 0x0C,
+            0x83, 0x44, 0x00, 0x00, 0x85, 0xD4, 0x48, 0x01, 0xB5, 0x08, 0xDD, 0xD4, 0x00, 0x00, 0x00, 0x00,
+            0x49, 0x45, 0x4E, 0x44, 0xAE, 0x42, 0x60, 0x82,
+        };
 
         static int ActiveEntities(int frameIndex)
         {
@@ -365,6 +429,120 @@ namespace GameStandIn
                     {
                         w.Write(0);
                     }
+                }
+            });
+        }
+
+        public static byte[] HWEventsDescriptionBoard()
+        {
+            return Build(w =>
+            {
+                w.Write(2);
+                w.Write("Cycles");
+                w.Write("Cache Misses");
+            });
+        }
+
+        /// <summary>
+        /// The counters of one thread, sampled every millisecond of a frame. They grow only while
+        /// the thread's root event runs: 3 cycles a nanosecond, and a cache miss every 20 ticks
+        /// more on each later thread.
+        /// </summary>
+        public static byte[] HWEventsPack(int threadIndex, int frameIndex, long frameStart)
+        {
+            return Build(w =>
+            {
+                Event root = FrameEvents(threadIndex, frameIndex, frameStart)[0];
+                long busyPerFrame = root.Finish - root.Start;
+                w.Write(threadIndex);
+                w.Write((int)(FrameTicks / (Frequency / 1000)) + 1);
+                for (long time = frameStart; time <= frameStart + FrameTicks; time += Frequency / 1000)
+                {
+                    long busy = frameIndex * busyPerFrame + Math.Min(Math.Max(time - root.Start, 0), busyPerFrame);
+                    w.Write(time);
+                    w.Write((UInt64)busy * 300);
+                    w.Write((UInt64)(busy / 20 * (threadIndex + 1)));
+                }
+            });
+        }
+
+        /// <summary>
+        /// The thread's uses of the textures in a frame (none on the main thread).
+        /// </summary>
+        public static byte[] ResourcePack(int threadIndex, int frameIndex, long frameStart)
+        {
+            return Build(w =>
+            {
+                int[] use = TextureUses.FirstOrDefault(u => u[0] == threadIndex);
+                List<Event> events = FrameEvents(threadIndex, frameIndex, frameStart).Where(e => use != null && e.Description == use[1]).ToList();
+                w.Write(threadIndex);
+                w.Write(events.Count);
+                foreach (Event e in events)
+                {
+                    w.Write("Textures");
+                    w.Write(e.Start);
+                    w.Write(e.Finish);
+                    w.Write((byte)use[2]);
+                }
+            });
+        }
+
+        /// <summary>
+        /// A page fault per thread and frame at the start of its root event; every tenth one of
+        /// a thread is hard.
+        /// </summary>
+        public static byte[] PageFaultsPack(long captureStart, int frameCount)
+        {
+            return Build(w =>
+            {
+                w.Write(frameCount * Threads.Length);
+                for (int frame = 0; frame < frameCount; ++frame)
+                {
+                    for (int thread = 0; thread < Threads.Length; ++thread)
+                    {
+                        w.Write(FrameEvents(thread, frame, captureStart + frame * FrameTicks)[0].Start);
+                        w.Write(0x20000000UL + (UInt64)frame * 0x1000 + (UInt64)thread * 0x100);
+                        w.Write(thread);
+                        w.Write((byte)(frame % 10 == thread ? 1 : 0));
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// The network traffic of the captured frames, one record per frame as NBData reads them:
+        /// network time (ms), bits in and out of each recorder by category, then the in tags
+        /// (the player's position) and the out tags (vehicle damage).
+        /// </summary>
+        public static byte[] NetworkBandwidthPack(int frameCount)
+        {
+            return Build(w =>
+            {
+                // NBData's strings: an Int32 character count, then the characters.
+                Action<string> text = s => { w.Write(s.Length); w.Write(s.ToCharArray()); };
+                for (int frame = 0; frame < frameCount; ++frame)
+                {
+                    w.Write((UInt32)(1000 + frame * FrameTicks / 10000));
+                    w.Write((UInt16)NetCategories.Length);
+                    foreach (string[] category in NetCategories)
+                    {
+                        text(category[0]);
+                        w.Write((UInt16)(category.Length - 1));
+                        for (int recorder = 1; recorder < category.Length; ++recorder)
+                        {
+                            text(category[recorder]);
+                            w.Write((UInt32)(800 * recorder + frame % 7 * 40));
+                            w.Write((UInt32)(400 * recorder + frame % 5 * 60));
+                        }
+                    }
+                    w.Write((UInt16)1);
+                    text("Player");
+                    text("Position");
+                    w.Write((UInt32)(300 + frame % 7 * 20));
+                    w.Write((UInt16)1);
+                    text("Vehicles");
+                    text("Damage");
+                    w.Write((UInt32)(100 + frame % 3 * 50));
                 }
             });
         }

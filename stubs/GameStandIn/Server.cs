@@ -133,8 +133,10 @@ namespace GameStandIn
     /// <summary>
     /// One profiler's connection. Sends the handshake, then reads commands: Start (or StartMode,
     /// StartModeExt) begins a capture: the description boards, then a frame every FrameTicks
-    /// (an EventFrame per thread and a TagsPack, plus a LiveDataPack while live is on) until Stop
-    /// or the frame limit, then SynchronizationData, a CallstackPack per thread and a NullFrame.
+    /// (an EventFrame, HWEventsPack and ResourcePack per thread, the main and render threads'
+    /// TagsPacks, plus a LiveDataPack while live is on) until Stop or the frame limit, then
+    /// SynchronizationData, a CallstackPack per thread, a PageFaultsPack, a NetworkBandwidthPack
+    /// and a NullFrame.
     /// Cancel ends the capture without that tail.
     /// </summary>
     internal class Session
@@ -281,7 +283,8 @@ namespace GameStandIn
             bool sampled = sampling;
             bool sent = Send(Response.ThreadDescriptionBoard, Scene.ThreadDescriptionBoard())
                 && Send(Response.FrameDescriptionBoard, Scene.FrameDescriptionBoard())
-                && Send(Response.CallstackDescriptionBoard, Scene.CallstackDescriptionBoard());
+                && Send(Response.CallstackDescriptionBoard, Scene.CallstackDescriptionBoard())
+                && Send(Response.HWEventsDescriptionBoard, Scene.HWEventsDescriptionBoard());
 
             int frames = 0;
             DateTime due = DateTime.UtcNow;
@@ -290,9 +293,12 @@ namespace GameStandIn
                 long frameStart = captureStart + frames * Scene.FrameTicks;
                 for (int thread = 0; sent && thread < Scene.Threads.Length; ++thread)
                 {
-                    sent = Send(Response.EventFrame, Scene.EventFrame(thread, frames, frameStart));
+                    sent = Send(Response.EventFrame, Scene.EventFrame(thread, frames, frameStart))
+                        && Send(Response.HWEventsPack, Scene.HWEventsPack(thread, frames, frameStart))
+                        && Send(Response.ResourcePack, Scene.ResourcePack(thread, frames, frameStart));
                 }
-                sent = sent && Send(Response.TagsPack, Scene.TagsPack(frames, frameStart));
+                sent = sent && Send(Response.TagsPack, Scene.TagsPack(frames, frameStart))
+                    && Send(Response.TagsPack, Scene.RenderTagsPack(frames, frameStart));
                 if (sent && live)
                 {
                     sent = Send(Response.LiveDataPack, Scene.LiveDataPack(frames, frameStart));
@@ -319,7 +325,9 @@ namespace GameStandIn
             {
                 sent = Send(Response.CallstackPack, Scene.CallstackPack(thread, captureStart, frames, sampled));
             }
-            sent = sent && Send(Response.NullFrame, null);
+            sent = sent && Send(Response.PageFaultsPack, Scene.PageFaultsPack(captureStart, frames))
+                && Send(Response.NetworkBandwidthPack, Scene.NetworkBandwidthPack(frames))
+                && Send(Response.NullFrame, null);
             server.Write("{0}: capture of {1} frames {2}", name, frames, sent ? "sent" : "broken off");
         }
 
