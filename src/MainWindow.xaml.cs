@@ -15,7 +15,8 @@ namespace Profiler
     {
         #region Member Data
         /// <summary>
-        /// The open live chart of each capture, so that a second request brings it forward.
+        /// The live chart of each capture, so that a second request brings it forward. Closing one
+        /// hides it: its LiveControl stays subscribed to the capture's live packs.
         /// </summary>
         private Dictionary<FrameGroup, Window> liveWindows = new Dictionary<FrameGroup, Window>();
         #endregion
@@ -130,10 +131,14 @@ namespace Profiler
                 window = new RockyWindow();
                 window.Title = string.Format("Live - {0}", string.IsNullOrEmpty(group.Description) ? "Capture" : group.Description);
                 window.Content = new LiveControl(group);
-                window.Closed += (s, args) => liveWindows.Remove(group);
+                window.Closing += (s, args) =>
+                {
+                    args.Cancel = true;
+                    window.Hide();
+                };
                 liveWindows.Add(group, window);
-                window.Show();
             }
+            window.Show();
             window.Activate();
             e.Handled = true;
         }

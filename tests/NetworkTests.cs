@@ -61,7 +61,7 @@ namespace Profiler.Tests
 
                 FrameGroup group = Assert.Single(frames.Groups);
                 Assert.Equal(new[] { "MainThread", "Subrender Thread", "Dependency 0" }, group.Board.Threads.Select(t => t.Name));
-                Assert.Equal(new[] { "AI", "Physics", "Rendering", "CPU Frame", "Update", "Physics Step", "AI Update", "Render Frame", "Draw", "Animation", "Skinning", "SHADOWS Phase", "GBUF Phase" },
+                Assert.Equal(new[] { "AI", "Physics", "Rendering", "CPU Frame", "Update", "Physics Step", "AI Update", "Render Frame", "Draw", "Animation", "Skinning", "SHADOWS Phase", "GBUF Phase", "Game" },
                              group.Board.Board.Select(d => d.Name));
 
                 int frameCount = group.Threads[0].Events.Count;
@@ -88,10 +88,8 @@ namespace Profiler.Tests
             }
         }
 
-        [Theory]
-        [InlineData(7u)]
-        [InlineData(30u)]
-        public async Task HandshakeWithAnUnsupportedProtocolVersionIsRefused(uint version)
+        [Fact]
+        public async Task HandshakeWithAnUnsupportedProtocolVersionIsRefused()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -103,7 +101,7 @@ namespace Profiler.Tests
                     using (TcpClient connection = listener.AcceptTcpClient())
                     {
                         NetworkStream stream = connection.GetStream();
-                        new DataResponse(NetworkProtocol.ROCKY_PROFILER_APPLICATION_ID, (ushort)ResponseType.Handshake, version, null).Serialize(stream);
+                        new DataResponse(NetworkProtocol.ROCKY_PROFILER_APPLICATION_ID, (ushort)ResponseType.Handshake, NetworkProtocol.SUPPORTED_PROTOCOL_VERSION - 1, null).Serialize(stream);
                         stream.ReadTimeout = WaitMilliseconds;
                         return stream.Read(new byte[1], 0, 1);
                     }

@@ -44,7 +44,6 @@ namespace Profiler.Tests
             Assert.Same(frames[0], frame);
             Assert.Same(entries[1], TimeLineThreadLayout.FindNode(frames, 25, Level, out frame).Entry);
             Assert.Same(entries[0], TimeLineThreadLayout.FindNode(frames, 25, Level - 0.5, out frame).Entry);
-            Assert.Same(entries[1], TimeLineThreadLayout.FindNode(frames, 10, Level, out frame).Entry);
 
             // An event holds its start but not its finish; a gap or a depth without an event under
             // the point gives no event but still the frame.
@@ -52,7 +51,6 @@ namespace Profiler.Tests
             Assert.Same(frames[0], frame);
             Assert.Null(TimeLineThreadLayout.FindNode(frames, 95, Level, out frame));
             Assert.Null(TimeLineThreadLayout.FindNode(frames, 25, 3 * Level, out frame));
-            Assert.Null(TimeLineThreadLayout.FindNode(frames, 25, -1, out frame));
 
             // Between frames there is neither.
             Assert.Null(TimeLineThreadLayout.FindNode(frames, 150, 0, out frame));

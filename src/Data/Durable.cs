@@ -257,13 +257,10 @@ namespace Profiler.Data
         /// </summary>
         public static void ForEachStrict<T>(this List<T> items, long start, long finish, Action<T> action) where T : ITick
         {
-            int index = Math.Max(BinarySearchClosestLeftIndex(items, start), 0);
-            for (; index < items.Count && items[index].Start <= finish; ++index)
+            // The first item at or after start: items sharing a tick are all visited.
+            for (int index = BinarySearchClosestLeftIndex(items, start - 1) + 1; index < items.Count && items[index].Start <= finish; ++index)
             {
-                if (items[index].Start >= start)
-                {
-                    action(items[index]);
-                }
+                action(items[index]);
             }
         }
     }

@@ -235,7 +235,6 @@ namespace Profiler.Data
         public long Frequency { get; set; }
         public int MainThreadIndex { get; set; }
         public bool IsDrawCallStats { get; set; }
-        public RSG.Platform.Platform Platform { get; set; }
         public List<ThreadDescription> Threads { get; private set; } = new List<ThreadDescription>();
         public List<EventDescription> Board { get; private set; } = new List<EventDescription>();
         public List<TagDescription> Tags { get; private set; } = new List<TagDescription>();

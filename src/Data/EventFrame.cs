@@ -216,16 +216,25 @@ namespace Profiler.Data
             }
         }
 
+        /// <summary>
+        /// The trees and boards are built on first use, which may come from several threads at
+        /// once (histories load frames in parallel).
+        /// </summary>
+        readonly object building = new object();
+
         EventTree root;
         public override BaseTreeNode Root
         {
             get
             {
-                if (root == null)
+                lock (building)
                 {
-                    root = EventNode.Build(Header, Entries);
+                    if (root == null)
+                    {
+                        root = EventNode.Build(Header, Entries);
+                    }
+                    return root;
                 }
-                return root;
             }
         }
 
@@ -234,11 +243,14 @@ namespace Profiler.Data
         {
             get
             {
-                if (categoriesTree == null)
+                lock (building)
                 {
-                    categoriesTree = EventNode.Build(Header, Categories);
+                    if (categoriesTree == null)
+                    {
+                        categoriesTree = EventNode.Build(Header, Categories);
+                    }
+                    return categoriesTree;
                 }
-                return categoriesTree;
             }
         }
 
@@ -252,24 +264,7 @@ namespace Profiler.Data
         {
             get
             {
-                if (board == null)
-                {
-                    shortBoard = new ShortBoard();
-                    board = new List<EventBoardItem>();
-                    (Root as EventTree).ForEach((node, level) =>
-                    {
-                        EventNode eventNode = node as EventNode;
-                        EventBoardItem item;
-                        if (!shortBoard.Items.TryGetValue(eventNode.Description, out item))
-                        {
-                            item = new EventBoardItem(eventNode.Description);
-                            shortBoard.Items.Add(eventNode.Description, item);
-                            board.Add(item);
-                        }
-                        item.Nodes.Add(eventNode);
-                        return true;
-                    });
-                }
+                BuildBoard();
                 return board;
             }
         }
@@ -278,12 +273,36 @@ namespace Profiler.Data
         {
             get
             {
-                if (shortBoard == null)
-                {
-                    board = null;
-                    board = Board;
-                }
+                BuildBoard();
                 return shortBoard;
+            }
+        }
+
+        void BuildBoard()
+        {
+            lock (building)
+            {
+                if (board != null)
+                {
+                    return;
+                }
+                ShortBoard items = new ShortBoard();
+                List<EventBoardItem> list = new List<EventBoardItem>();
+                Root.ForEach((node, level) =>
+                {
+                    EventNode eventNode = node as EventNode;
+                    EventBoardItem item;
+                    if (!items.Items.TryGetValue(eventNode.Description, out item))
+                    {
+                        item = new EventBoardItem(eventNode.Description);
+                        items.Items.Add(eventNode.Description, item);
+                        list.Add(item);
+                    }
+                    item.Nodes.Add(eventNode);
+                    return true;
+                });
+                shortBoard = items;
+                board = list;
             }
         }
 

@@ -90,9 +90,14 @@ namespace Profiler.Data
         /// </summary>
         public static void SaveCapture(FrameGroup group, Stream stream)
         {
+            DataResponse[] responses;
+            lock (group.Responses)
+            {
+                responses = group.Responses.ToArray();
+            }
             using (ZlibStream zip = new ZlibStream(stream, CompressionMode.Compress, CompressionLevel.Default, true))
             {
-                foreach (DataResponse response in group.Responses)
+                foreach (DataResponse response in responses)
                 {
                     response.Serialize(zip);
                 }

@@ -273,7 +273,8 @@ namespace Profiler.Data
         public NBData NetBandwidthData { get; private set; }
 
         /// <summary>
-        /// Every response the group was built from, in order; saving writes them back.
+        /// Every response the group was built from, in order; saving writes them back. Locked while
+        /// it changes, since a capture may be saved from another thread while it arrives.
         /// </summary>
         public List<DataResponse> Responses { get; private set; } = new List<DataResponse>();
 
@@ -331,7 +332,10 @@ namespace Profiler.Data
         /// </summary>
         public void Add(DataResponse response)
         {
-            Responses.Add(response);
+            lock (Responses)
+            {
+                Responses.Add(response);
+            }
             BinaryReader reader = response.Reader;
             switch ((ResponseType)response.ResponseType)
             {
@@ -356,7 +360,6 @@ namespace Profiler.Data
                     break;
                 case ResponseType.CallstackDescriptionBoard:
                     CallstackBoard = new CallstackDescriptionBoard(response);
-                    CallstackBoard.SetPlatform(Board.Platform);
                     break;
                 case ResponseType.CallstackPack:
                     CallstackPack pack = new CallstackPack(response, this);

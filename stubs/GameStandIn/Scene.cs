@@ -51,7 +51,7 @@ namespace GameStandIn
             public bool IsCategory;
         }
 
-        const int AI = 0, Physics = 1, Rendering = 2, CpuFrame = 3, Update = 4, PhysicsStep = 5, AIUpdate = 6, RenderFrame = 7, Draw = 8, Animation = 9, Skinning = 10, Shadows = 11, GBuffer = 12;
+        const int AI = 0, Physics = 1, Rendering = 2, CpuFrame = 3, Update = 4, PhysicsStep = 5, AIUpdate = 6, RenderFrame = 7, Draw = 8, Animation = 9, Skinning = 10, Shadows = 11, GBuffer = 12, Game = 13;
         const int RenderThreadIndex = 1, WorkerThreadIndex = 2;
 
         /// <summary>
@@ -63,17 +63,18 @@ namespace GameStandIn
             new Description { Name = "AI", Path = "", Line = 0, Colour = 0xFFE91E63, Category = AI, IsCategory = true },
             new Description { Name = "Physics", Path = "", Line = 0, Colour = 0xFFFF9800, Category = Physics, IsCategory = true },
             new Description { Name = "Rendering", Path = "", Line = 0, Colour = 0xFF2196F3, Category = Rendering, IsCategory = true },
-            new Description { Name = "CPU Frame", Path = "game/main.cpp", Line = 40, Colour = 0xFF9E9E9E },
-            new Description { Name = "Update", Path = "game/update.cpp", Line = 12, Colour = 0xFF8BC34A },
+            new Description { Name = "CPU Frame", Path = "game/main.cpp", Line = 40, Colour = 0xFF9E9E9E, Category = Game },
+            new Description { Name = "Update", Path = "game/update.cpp", Line = 12, Colour = 0xFF8BC34A, Category = Game },
             new Description { Name = "Physics Step", Path = "game/physics.cpp", Line = 88, Colour = 0xFFFF9800, Category = Physics },
             new Description { Name = "AI Update", Path = "game/ai.cpp", Line = 23, Colour = 0xFFE91E63, Category = AI },
             new Description { Name = "Render Frame", Path = "game/render.cpp", Line = 15, Colour = 0xFF3F51B5, Category = Rendering },
             new Description { Name = "Draw", Path = "game/render.cpp", Line = 102, Colour = 0xFF00BCD4, Category = Rendering },
-            new Description { Name = "Animation", Path = "game/anim.cpp", Line = 31, Colour = 0xFF795548 },
-            new Description { Name = "Skinning", Path = "game/anim.cpp", Line = 77, Colour = 0xFFCDDC39 },
+            new Description { Name = "Animation", Path = "game/anim.cpp", Line = 31, Colour = 0xFF795548, Category = Game },
+            new Description { Name = "Skinning", Path = "game/anim.cpp", Line = 77, Colour = 0xFFCDDC39, Category = Game },
             // Render phases: the draw-call view groups them by "SHADOWS" and "GBUF" in their names.
             new Description { Name = "SHADOWS Phase", Path = "game/render.cpp", Line = 60, Colour = 0xFF607D8B, Category = Rendering },
             new Description { Name = "GBUF Phase", Path = "game/render.cpp", Line = 80, Colour = 0xFF009688, Category = Rendering },
+            new Description { Name = "Game", Path = "", Line = 0, Colour = 0xFF4CAF50, Category = Game, IsCategory = true },
         };
 
         const int CameraPositionTag = 0, ActiveEntitiesTag = 1, DrawCallTag = 2, ScreenshotTag = 3;

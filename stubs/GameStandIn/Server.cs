@@ -18,7 +18,7 @@ namespace GameStandIn
     public class Server
     {
         /// <summary>
-        /// The profiler's port (CaptureSettings.DefaultServerPort in src/CaptureSettings.cs).
+        /// The profiler's port (the default of CaptureSettings.ServerPort in src/CaptureSettings.cs).
         /// </summary>
         public const int DefaultPort = 31313;
 

@@ -7,39 +7,36 @@ using RSG.Configuration;
 namespace RSG.Editor.Controls
 {
     /// <summary>
-    /// Each value comes from the application's settings when they give it (a non-empty list, an
-    /// owner, a component); otherwise from the fallback provider; otherwise it is an empty list,
-    /// or null.
+    /// Each value comes from the application's settings; without settings the lists are empty and
+    /// the owner and component are null. The program passes no fallback provider.
     /// </summary>
     public class BugstarInfoProvider : IBugstarInfoProvider
     {
         private readonly IApplication config;
-        private readonly IBugstarInfoProvider fallback;
 
         public BugstarInfoProvider(IApplication config, IBugstarInfoProvider fallback)
         {
             this.config = config;
-            this.fallback = fallback;
         }
 
         public IEnumerable<string> DefaultBugCCList
         {
-            get { return (config != null && config.DefaultBugCCList.Count > 0) ? config.DefaultBugCCList : fallback?.DefaultBugCCList ?? Enumerable.Empty<string>(); }
+            get { return config != null ? config.DefaultBugCCList : Enumerable.Empty<string>(); }
         }
 
         public IEnumerable<string> BugstarTags
         {
-            get { return (config != null && config.BugstarTags.Count > 0) ? config.BugstarTags : fallback?.BugstarTags ?? Enumerable.Empty<string>(); }
+            get { return config != null ? config.BugstarTags : Enumerable.Empty<string>(); }
         }
 
         public string DefaultBugOwner
         {
-            get { return config?.DefaultBugOwner ?? fallback?.DefaultBugOwner; }
+            get { return config?.DefaultBugOwner; }
         }
 
         public uint? BugstarComponentId
         {
-            get { return config?.BugstarComponentId ?? fallback?.BugstarComponentId; }
+            get { return config?.BugstarComponentId; }
         }
     }
 }

@@ -13,15 +13,17 @@ namespace RSG.Rocky.Controls
     {
         private static readonly string StatsFilename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RSG", "Rocky", "SearchStats.txt");
 
+        private static readonly object statsLock = new object();
         private static Dictionary<string, int> searchStats;
 
         /// <summary>
-        /// Counts one more search for the name (a function or event name) and saves the counts.
-        /// Each line of the file is "count&lt;TAB&gt;name". Called on the UI thread.
+        /// Counts one more search for the name (a function or event name). The counts are read on
+        /// first use and written when the process exits; each line of the file is
+        /// "count&lt;TAB&gt;name".
         /// </summary>
         public static void AddSearchStat(string name)
         {
-            try
+            lock (statsLock)
             {
                 int count;
                 if (searchStats == null)
@@ -39,16 +41,26 @@ namespace RSG.Rocky.Controls
                             }
                         }
                     }
+                    AppDomain.CurrentDomain.ProcessExit += (sender, e) => Save();
                 }
                 searchStats.TryGetValue(name, out count);
                 searchStats[name] = count + 1;
+            }
+        }
 
+        private static void Save()
+        {
+            try
+            {
                 Directory.CreateDirectory(Path.GetDirectoryName(StatsFilename));
-                File.WriteAllLines(StatsFilename, searchStats.Select(pair => String.Format(CultureInfo.InvariantCulture, "{0}\t{1}", pair.Value, pair.Key)));
+                lock (statsLock)
+                {
+                    File.WriteAllLines(StatsFilename, searchStats.Select(pair => String.Format(CultureInfo.InvariantCulture, "{0}\t{1}", pair.Value, pair.Key)));
+                }
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
-                LogFactory.ApplicationLog.ToolException(ex, "Could not update the search statistics.");
+                LogFactory.ApplicationLog.ToolException(ex, "Could not save the search statistics.");
             }
         }
     }

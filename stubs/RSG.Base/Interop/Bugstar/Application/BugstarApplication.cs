@@ -15,7 +15,7 @@ namespace RSG.Interop.Bugstar.Application
     public class BugstarApplication
     {
         /// <summary>
-        /// The stand-in service is always there.
+        /// The stand-in service, which writes bugs to the temp directory, is always there.
         /// </summary>
         public bool IsBugstarRunning()
         {
