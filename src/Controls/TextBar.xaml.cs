@@ -7,12 +7,6 @@ namespace Profiler.Controls
     /// </summary>
     public partial class TextBar : UserControl
     {
-        public string Text
-        {
-            get { return TextBlock.Text; }
-            set { TextBlock.Text = value; }
-        }
-
         public TextBar()
         {
             InitializeComponent();

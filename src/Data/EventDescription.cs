@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Media;
+using RSG.Editor.Extensions;
 using RSG.Transport;
 
 namespace Profiler.Data
@@ -54,7 +55,7 @@ namespace Profiler.Data
         public EventDescription(string name, Color color)
         {
             Name = name;
-            ColorArgb = ((uint)color.A << 24) | ((uint)color.R << 16) | ((uint)color.G << 8) | color.B;
+            ColorArgb = (uint)color.ToArgb();
         }
 
         public override string ToString()
