@@ -1,15 +1,13 @@
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using System.Windows;
-using System.Windows.Input;
 using Profiler.Data;
 
 namespace Profiler
 {
     /// <summary>
     /// The summary of one function over a capture: its cost in each main-thread frame, how often
-    /// it ran, and its average and worst frame. Double-clicking a frame shows it on the timeline.
+    /// it ran, and its average and worst frame.
     /// </summary>
     public partial class FunctionDetails : RockyWindow
     {
@@ -63,15 +61,6 @@ namespace Profiler
                 text.Append(string.Format("Max: {0:0.###} ms in frame {1}", max.Duration, max.Index));
             }
             return text.ToString();
-        }
-
-        private void SampleTable_MouseDoubleClick(object sender, MouseButtonEventArgs e)
-        {
-            FunctionHistory.Sample sample = SampleTable.SelectedItem as FunctionHistory.Sample;
-            if (sample != null && sample.Index < Group.Frames.Count)
-            {
-                Application.Current.MainWindow.RaiseEvent(new FrameLine.FocusFrameEventArgs(Group.Frames[sample.Index], null, false));
-            }
         }
     }
 }

@@ -12,12 +12,9 @@ namespace GameStandIn
         Start = 0,
         Stop = 1,
         TurnSampling = 2,
-        StartMode = 3,
-        StartModeExt = 4,
         TurnLive = 5,
         Cancel = 6,
         SetMaxCaptureFrameLimit = 7,
-        SetRootPassword = 8,
     }
 
     /// <summary>

@@ -398,7 +398,8 @@ namespace GameStandIn
         }
 
         /// <summary>
-        /// The frame's events summed per description and thread, with the entity count as a tag.
+        /// The frame's events summed per description and thread, with the entity count as a tag on
+        /// the frames where a new run of it starts, as the game reports an event.
         /// </summary>
         public static byte[] LiveDataPack(int frameIndex, long frameStart)
         {
@@ -420,7 +421,7 @@ namespace GameStandIn
                         w.Write(sum.Duration);
                         w.Write(sum.Calls);
                     }
-                    if (thread == MainThreadIndex)
+                    if (thread == MainThreadIndex && frameIndex % 50 == 0)
                     {
                         w.Write(1);
                         w.Write(TagDescriptions[ActiveEntitiesTag].Item1);

@@ -3,6 +3,7 @@
 // connects and answers its commands with captures of the Scene.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -21,6 +22,12 @@ namespace GameStandIn
         /// The profiler's port (the default of CaptureSettings.ServerPort in src/CaptureSettings.cs).
         /// </summary>
         public const int DefaultPort = 31313;
+
+        /// <summary>
+        /// The game's performance counter, in Scene.Frequency ticks: it starts near zero with the
+        /// game, so the times of a capture stay small.
+        /// </summary>
+        internal readonly Stopwatch Clock = Stopwatch.StartNew();
 
         private readonly object sync = new object();
         private readonly List<Session> sessions = new List<Session>();
@@ -131,8 +138,7 @@ namespace GameStandIn
     }
 
     /// <summary>
-    /// One profiler's connection. Sends the handshake, then reads commands: Start (or StartMode,
-    /// StartModeExt) begins a capture: the description boards, then a frame every FrameTicks
+    /// One profiler's connection. Sends the handshake, then reads commands: Start begins a capture: the description boards, then a frame every FrameTicks
     /// (an EventFrame, HWEventsPack and ResourcePack per thread, the main and render threads'
     /// TagsPacks, plus a LiveDataPack while live is on) until Stop or the frame limit, then
     /// SynchronizationData, a CallstackPack per thread, a PageFaultsPack, a NetworkBandwidthPack
@@ -220,14 +226,6 @@ namespace GameStandIn
                 case Command.Start:
                     StartCapture();
                     break;
-                case Command.StartMode:
-                    server.Write("{0}: StartMode 0x{1:X}", name, payload.ReadUInt32());
-                    StartCapture();
-                    break;
-                case Command.StartModeExt:
-                    server.Write("{0}: StartModeExt 0x{1:X} 0x{2:X}", name, payload.ReadUInt32(), payload.ReadUInt32());
-                    StartCapture();
-                    break;
                 case Command.Stop:
                     server.Write("{0}: Stop", name);
                     stopRequested = true;
@@ -249,10 +247,6 @@ namespace GameStandIn
                 case Command.SetMaxCaptureFrameLimit:
                     frameLimit = payload.ReadInt32();
                     server.Write("{0}: frame limit {1}", name, frameLimit);
-                    break;
-                case Command.SetRootPassword:
-                    payload.ReadString();
-                    server.Write("{0}: root password set", name);
                     break;
                 default:
                     server.Write("{0}: unknown command {1}", name, (int)command);
@@ -279,7 +273,7 @@ namespace GameStandIn
 
         private void Capture()
         {
-            long captureStart = DateTime.UtcNow.Ticks;
+            long captureStart = server.Clock.Elapsed.Ticks;
             bool sampled = sampling;
             bool sent = Send(Response.ThreadDescriptionBoard, Scene.ThreadDescriptionBoard())
                 && Send(Response.FrameDescriptionBoard, Scene.FrameDescriptionBoard())

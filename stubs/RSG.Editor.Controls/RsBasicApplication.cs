@@ -1,6 +1,6 @@
 // Stand-in for the maker's RSG.Editor.Controls library: the base of the framework's WPF
-// applications. It runs the application, shows the main window the derived class makes, logs
-// unhandled errors to the application log and answers service requests.
+// applications. It runs the application, shows the main window the derived class makes, logs and
+// shows unhandled errors and lets the user go on, and answers service requests.
 using System;
 using System.Reflection;
 using System.Windows;
@@ -107,10 +107,11 @@ namespace RSG.Editor.Controls
 
         private void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            LogFactory.ApplicationLog.ToolException(e.Exception, "Unhandled exception; the application will close.");
+            LogFactory.ApplicationLog.ToolException(e.Exception, "Unhandled exception; the application goes on.");
             LogFactory.FlushApplicationLog();
-            RsMessageBox.Show(String.Format("{0} has stopped because of an error:\n\n{1}\n\nThe details are in the log:\n{2}\n\nPlease report it to {3}.",
+            RsMessageBox.Show(String.Format("{0} met an error:\n\n{1}\n\nThe details are in the log:\n{2}\n\nYou can go on working. Please report it to {3}.",
                 ProductName, e.Exception.Message, LogFactory.ApplicationLogFilename, AuthorEmailAddress));
+            e.Handled = true;
         }
     }
 }

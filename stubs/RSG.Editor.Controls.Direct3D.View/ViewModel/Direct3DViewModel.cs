@@ -118,12 +118,14 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
 
         /// <summary>
         /// Queues text at a pixel position; it is drawn by the next FlushText. With a width above
-        /// zero the text is aligned inside [x, x + width] and cut with an ellipsis; otherwise it
-        /// is aligned on the point itself.
+        /// zero the text is aligned inside the part of [x, x + width] that is on screen and cut
+        /// with an ellipsis; otherwise it is aligned on the point itself.
         /// </summary>
         public void DrawText(string text, Color color, Point position, HorizontalAlignment alignment, int width)
         {
-            if (String.IsNullOrEmpty(text))
+            double left = Math.Max(position.X, 0.0);
+            double right = Math.Min(position.X + width, frameSize.Width);
+            if (String.IsNullOrEmpty(text) || (width > 0 && right <= left))
             {
                 return;
             }
@@ -132,7 +134,8 @@ namespace RSG.Editor.Controls.Direct3D.ViewModel
             formatted.MaxLineCount = 1;
             if (width > 0)
             {
-                formatted.MaxTextWidth = width;
+                position.X = left;
+                formatted.MaxTextWidth = right - left;
                 formatted.Trimming = TextTrimming.CharacterEllipsis;
                 formatted.TextAlignment = (alignment == HorizontalAlignment.Center) ? TextAlignment.Center : TextAlignment.Left;
             }
