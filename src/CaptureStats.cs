@@ -52,14 +52,15 @@ namespace Profiler
                 // The first match is the primary event, and the whole list is passed too, so the
                 // history covers every match.
                 History = FunctionHistory.Create(Group, eventlist[0], (TagDescription)null, (EventFilter)null, eventlist);
-                this.PropertyChanged(this, new PropertyChangedEventArgs("History"));
                 Task.Run(() => {
                     History.Load(true);
 
-                    // Cleared through the dispatcher so the busy flag changes on the UI thread.
+                    // Cleared through the dispatcher so the busy flag changes on the UI thread,
+                    // where the row hears of the loaded history.
                     Application.Current.Dispatcher.BeginInvoke(
                         new Action(() => {
                             IsBusy = false;
+                            this.PropertyChanged(this, new PropertyChangedEventArgs("History"));
                         }));
                        });
             }

@@ -150,6 +150,10 @@ namespace Profiler.Tests
             FunctionHistory batch = FunctionHistory.Create(group, update, null, null, new List<EventDescription> { update, group.Board.Board[2] });
             batch.Load(true);
             Assert.Equal(new[] { 3, 1 }, batch.Samples.Select(s => s.Count));
+            // Its row: calls, then the average and the longest frame (frame 1: 3 + 1 + 1 ms, frame 2: 6 ms).
+            Assert.Equal(4, batch.TotalCount);
+            Assert.Equal(5.5, batch.AverageDuration, 6);
+            Assert.Equal(6.0, batch.MaxDuration, 6);
 
             List<FunctionEntry> entries = new List<FunctionEntry>();
             FunctionEntry.Populate(group, update, entries, group.Frames[0].Header, null);

@@ -120,6 +120,19 @@ namespace Profiler.Data
             get { return Samples.Sum(sample => sample.Count); }
         }
 
+        /// <summary>
+        /// Milliseconds per main-thread frame: the average over every frame, and the longest.
+        /// </summary>
+        public double AverageDuration
+        {
+            get { return Samples.Count > 0 ? Samples.Average(sample => sample.Duration) : 0.0; }
+        }
+
+        public double MaxDuration
+        {
+            get { return Samples.Count > 0 ? Samples.Max(sample => sample.Duration) : 0.0; }
+        }
+
         FunctionHistory(FrameGroup group, EventDescription description)
         {
             Group = new WeakReference<FrameGroup>(group);
