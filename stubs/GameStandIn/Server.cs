@@ -138,9 +138,10 @@ namespace GameStandIn
     }
 
     /// <summary>
-    /// One profiler's connection. Sends the handshake, then reads commands: Start begins a capture: the description boards, then a frame every FrameTicks
-    /// (an EventFrame, HWEventsPack and ResourcePack per thread, the main and render threads'
-    /// TagsPacks, plus a LiveDataPack while live is on) until Stop or the frame limit, then
+    /// One profiler's connection. Sends the handshake, then reads commands: Start begins a
+    /// capture: the description boards, then a frame every FrameTicks (an EventFrame,
+    /// HWEventsPack and ResourcePack per thread, the main and render threads' TagsPacks, plus a
+    /// LiveDataPack while live is on) until Stop or the frame limit, then
     /// SynchronizationData, a CallstackPack per thread, a PageFaultsPack, a NetworkBandwidthPack
     /// and a NullFrame.
     /// Cancel ends the capture without that tail.
