@@ -84,7 +84,7 @@ namespace Profiler
         /// </summary>
         public double AverageTime
         {
-            get { return Function.Samples.Count > 0 ? Function.Samples.Average(sample => sample.Duration) : 0.0; }
+            get { return Function.AverageDuration; }
         }
 
         /// <summary>

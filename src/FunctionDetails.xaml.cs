@@ -56,7 +56,7 @@ namespace Profiler
             if (frames > 0)
             {
                 FunctionHistory.Sample max = history.Samples.Aggregate((a, b) => b.Duration > a.Duration ? b : a);
-                text.AppendLine(string.Format("Average: {0:0.###} ms per frame{1}", total / frames,
+                text.AppendLine(string.Format("Average: {0:0.###} ms per frame{1}", history.AverageDuration,
                     calls > 0 ? string.Format(", {0:0.###} ms per call", total / calls) : string.Empty));
                 text.Append(string.Format("Max: {0:0.###} ms in frame {1}", max.Duration, max.Index));
             }
