@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -109,7 +110,7 @@ namespace Profiler
                         // TryParse writes 0 to its output when it fails, but GlobalScale is only
                         // assigned on success, so it stays at 1.0.
                         double bigNum = 33.333333;
-                        if (Double.TryParse(targetFrameTime.Value, out bigNum))
+                        if (Double.TryParse(targetFrameTime.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out bigNum))
                         {
                             GlobalScale = bigNum / 33.333333;
                         }

@@ -80,8 +80,9 @@ namespace Profiler
             this.Closing += Budgets_Closing;
             
             LoadData();
-            // Export uses the current Pack, which may still be loading on the dispatcher.
-            ExportToExcelCommand = new ActionCommand(() => BudgetsPack.ExportToExcel(new List<BudgetsPack>() {Pack}));
+            // Export uses the current Pack, and does nothing while it is still loading on the
+            // dispatcher.
+            ExportToExcelCommand = new ActionCommand(() => { if (Pack != null && Pack.Count > 0) BudgetsPack.ExportToExcel(new List<BudgetsPack>() {Pack}); });
         }
         public System.Windows.Input.ICommand ExportToExcelCommand { get; private set; }
         private void BudgetView_SelectionChanged(BudgetView view, IList<ChartLine> items)

@@ -108,7 +108,7 @@ namespace Profiler
                     if (File.Exists(path))
                     {
                         // Load capture
-                        using (FileStream stream = File.Open(path, FileMode.Open))
+                        using (FileStream stream = File.OpenRead(path))
                         {
                             this.Frames.LoadCapture(path, stream, (string text, double progress) =>
                             {
@@ -151,9 +151,12 @@ namespace Profiler
 
         private void Captures_Drop(object sender, DragEventArgs e)
         {
-            // The result is null when the drop holds no file list.
+            // The result is null when the drop holds no file list, and nothing is loaded.
             string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
-            this.Load(files);
+            if (files != null)
+            {
+                this.Load(files);
+            }
         }
 
         private void ClearButton_Click(object sender, RoutedEventArgs e)

@@ -25,7 +25,7 @@ namespace Profiler
             set
             {
                 isBusy = value;
-                this.PropertyChanged(this, new PropertyChangedEventArgs("IsBusy"));
+                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsBusy"));
             } }
         
         public event PropertyChangedEventHandler PropertyChanged;
@@ -60,7 +60,7 @@ namespace Profiler
                     Application.Current.Dispatcher.BeginInvoke(
                         new Action(() => {
                             IsBusy = false;
-                            this.PropertyChanged(this, new PropertyChangedEventArgs("History"));
+                            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("History"));
                         }));
                        });
             }

@@ -378,9 +378,9 @@ namespace Profiler
                 func = new LiveFunction(Group, desc);
                 Functions.Add(func);
                 Chart.Children.Add(func.Graph);
+                RockySettings.AddSearchStat(desc.Name);
             }
 
-            RockySettings.AddSearchStat(desc.Name);
             return func;
         }
 

@@ -700,12 +700,13 @@ namespace Profiler
 
             if (deltaScrollUnits != 0)
             {
-                double zoomDelta = deltaScrollUnits * InputControl.ZoomSpeed;
+                double zoomDelta = Math.Pow(KeyboardZoomUnit * InputControl.ZoomSpeed, Math.Abs(deltaScrollUnits) / (double)KeyboardZoomUnit);
                 Point mousePos = Surface.ViewModel.MousePosition;
                 double pixel = mousePos.X / Window.Width;
                 // One wheel notch (delta 120) gives zoomDelta 1.2 and factor 1/1.2 ≈ 0.833, which
-                // zooms in. Delta -120 gives factor 1.2, which zooms out.
-                double zoomFactor = zoomDelta > 0 ? (1.0 / zoomDelta) : (-zoomDelta);
+                // zooms in. Delta -120 gives factor 1.2, which zooms out. Smaller deltas zoom less
+                // the same way: delta 60 gives zoomDelta √1.2.
+                double zoomFactor = deltaScrollUnits > 0 ? (1.0 / zoomDelta) : zoomDelta;
                 double origRange = Window.ZoomRange;
 
                 //change range

@@ -232,8 +232,8 @@ namespace Profiler.Controls
 
 				// The divisor is doubled, so weights fall in 0..0.5. For example, if the largest
 				// call has 100 primitives, the divisor is 200 and a 50-primitive call gets weight
-				// 0.25.
-				uint maxPrimCount = 2 * SelectedEntry.DrawCalls.Max ( tag => tag.PrimitiveCount );
+				// 0.25. Calls without primitives all get weight 0.
+				uint maxPrimCount = Math.Max ( 2 * SelectedEntry.DrawCalls.Max ( tag => tag.PrimitiveCount ), 1u );
 				foreach ( var dc in SelectedEntry.DrawCalls )
 				{
 					var entry = new DrawcallMapEntry ( dc ) { Weight = ( double ) dc.PrimitiveCount / ( double ) maxPrimCount };

@@ -290,7 +290,7 @@ namespace Profiler.NetworkBandwidth
                             RefreshCustomSliceCategories(frameStart, frameEnd, bForceRefresh);
                             RefreshActivePeriods(frameStart, frameEnd, bForceRefresh);
                         }
-                        else if (AllPeriodsCategories.Count > activePeriod)
+                        else if (IsValidPeriod(activePeriod))
                         {
                             NBHierarchyItemViewModel activePeriodVM = AllPeriodsCategories[activePeriod];
                             int activePeriodFrameStart = activePeriodVM.FrameStart;
@@ -380,8 +380,8 @@ namespace Profiler.NetworkBandwidth
                     // Ends the period on whichever frame is nearer the netPeriod boundary. With
                     // netPeriod 1000 and elapsed times 950 and 1200, 50 < 200, so the 950 frame
                     // closes the period. With 900 and 1100 it is a tie, so the 1100 frame stays
-                    // in.
-                    if (netPeriod - lastElapsedNetTime < elapsedNetTime - netPeriod) //is the previous frame closer?
+                    // in. A last frame still inside netPeriod always stays in.
+                    if (elapsedNetTime > netPeriod && netPeriod - lastElapsedNetTime < elapsedNetTime - netPeriod) //is the previous frame closer?
                         frameEnd = iFrame - 1; //remove the last frame of the period
 
                     NBHierarchyItemViewModel period = null;

@@ -103,6 +103,12 @@ namespace Profiler.NetworkBandwidth
 			{
 				m_NBViewModel.Clear();
 			}
+
+			Application application = Application.Current;
+			if (null != application)
+			{
+				application.Exit -= OnApplicationExit;
+			}
 		}
 
 		/// <summary>
