@@ -91,12 +91,12 @@ namespace Profiler
                 {
                     // For a required scope the range is narrowed to the overlap of every required,
                     // non-empty thread, so all threads are measured over the same span.
-                    foreach (var ltp in threads)
+                    foreach (var pair in threads)
                     {
-                        if (!ltp.Settings.IsOptional && ltp.Data.Events.Count > 0)
+                        if (!pair.Settings.IsOptional && pair.Data.Events.Count > 0)
                         {
-                            Durable rr = ltp.Data.SafeRange;
-                            range = range.Clamp(rr);
+                            Durable threadRange = pair.Data.SafeRange;
+                            range = range.Clamp(threadRange);
                         }
                     }
                 }
@@ -109,27 +109,27 @@ namespace Profiler
                     {
                         // TryParse writes 0 to its output when it fails, but GlobalScale is only
                         // assigned on success, so it stays at 1.0.
-                        double bigNum = 33.333333;
-                        if (Double.TryParse(targetFrameTime.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out bigNum))
+                        double targetFrameMs = 33.333333;
+                        if (Double.TryParse(targetFrameTime.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out targetFrameMs))
                         {
-                            GlobalScale = bigNum / 33.333333;
+                            GlobalScale = targetFrameMs / 33.333333;
                         }
                     }
                 }
 
-                foreach (var ltp in threads)
+                foreach (var pair in threads)
                 {
-                    Threads.Add(ltp.Data);
-                    bool subtractWait = ltp.Settings.SubstractWaiting;
+                    Threads.Add(pair.Data);
+                    bool subtractWait = pair.Settings.SubstractWaiting;
 
                     // Samples are counted per frame of the thread's own clock: GPU, render or CPU
                     // frames.
-                    List<EventFrame> frameList = CalculateFrameRange(group, ltp.Data, range, targetFrame != null);
+                    List<EventFrame> frameList = CalculateFrameRange(group, pair.Data, range, targetFrame != null);
 
                     // With no whole frames in range, events are filtered by the raw range instead.
                     Durable frameRange = frameList.Count > 0 ? new Durable(frameList[0].StartMS, frameList[frameList.Count - 1].FinishMS) : range;
 
-                    foreach (EventFrame frame in ltp.Data.Events)
+                    foreach (EventFrame frame in pair.Data.Events)
                     {
                         if (frameRange.IsIntersect(frame.Header))
                         {
@@ -311,10 +311,10 @@ namespace Profiler
                 for (int i = results.Key; i <= results.Value && i != -1; ++i)
                 {
                     // Only the part of a wait inside the node counts.
-                    Durable cutted = node.Entry.Clamp(frame.Synchronization[i]);
-                    if (cutted.IsValid)
+                    Durable clamped = node.Entry.Clamp(frame.Synchronization[i]);
+                    if (clamped.IsValid)
                     {
-                        wait += cutted.Duration;
+                        wait += clamped.Duration;
                     }
                 }
 

@@ -113,13 +113,13 @@ namespace Profiler
                 {
                     foreach (var thread in scope.Threads)
                     {
-                        foreach (var one in thread.Events)
+                        foreach (var frame in thread.Events)
                         {
                             // The quick key lookup filters events before the slower list search in
                             // Board.
-                            if (one.ShortBoard.Items.ContainsKey(line.Function.Description))
+                            if (frame.ShortBoard.Items.ContainsKey(line.Function.Description))
                             {
-                                var item = one.Board.Find(x => x.Description == line.Function.Description);
+                                var item = frame.Board.Find(x => x.Description == line.Function.Description);
                                 if (item != null)
                                 {
                                     foreach (var event_node in item.Nodes)

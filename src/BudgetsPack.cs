@@ -80,9 +80,9 @@ namespace Profiler
                     // Rows are the union of functions over all packs, so a function missing from
                     // one pack still gets a row with zeros.
                     HashSet<EventDescription> bag = new HashSet<EventDescription>();
-                    foreach(var one in packs)
+                    foreach(var pack in packs)
                     {
-                        one[i].Functions.ForEach(func =>
+                        pack[i].Functions.ForEach(func =>
                         {
                             bag.Add(func.Function.Description);
                         });

@@ -77,7 +77,6 @@ namespace Profiler
 		private void OnShowSourceCode(object s, ExecutedRoutedEventArgs e)
 		{
 			EventDescription desc = e.Parameter as EventDescription;
-			FrameGroup group = CurrentGroup;
 			Application.Current.Dispatcher.Invoke(() =>
 			{
 				SourceView<EventBoardItem, EventDescription, EventNode> view = SourceView<EventBoardItem, EventDescription, EventNode>.Create(null, desc.Path);

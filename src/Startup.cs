@@ -50,7 +50,7 @@ namespace Profiler
         {
             // Config loading is deferred until the bug-info provider is first requested, so
             // startup never reads the file.
-            this._applicationConfig = new System.Lazy<RSG.Configuration.IApplication>(new System.Func<RSG.Configuration.IApplication>(this.LoadApplicationConfig));
+            this._applicationConfig = new System.Lazy<RSG.Configuration.IApplication>(this.LoadApplicationConfig);
             // Dependencies are resolved from resources embedded under "Profiler.AutoEmbedLibs";
             // the handler must be attached before any type from those libraries is touched.
             AppDomain.CurrentDomain.AssemblyResolve += OnAssemblyResolve;
@@ -60,8 +60,7 @@ namespace Profiler
 
         private static Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
         {
-            Assembly assembly = RSG.Rocky.EmbeddedAssembly.Get("Profiler.AutoEmbedLibs", args.Name);
-            return assembly;
+            return RSG.Rocky.EmbeddedAssembly.Get("Profiler.AutoEmbedLibs", args.Name);
         }
         #endregion Constructor(s)
 
@@ -84,8 +83,7 @@ namespace Profiler
             {
                 // The provider is created once on first request and reused; this check is not
                 // synchronised across threads.
-                bool flag = this._bugstarInfoProvider == null;
-                if (flag)
+                if (this._bugstarInfoProvider == null)
                 {
                     this._bugstarInfoProvider = new RSG.Editor.Controls.BugstarInfoProvider(this._applicationConfig.Value, null);
                 }
@@ -142,8 +140,7 @@ namespace Profiler
 
         private static Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
         {
-            Assembly assembly = RSG.Rocky.EmbeddedAssembly.Get("Profiler.AutoEmbedLibs", args.Name);
-            return assembly;
+            return RSG.Rocky.EmbeddedAssembly.Get("Profiler.AutoEmbedLibs", args.Name);
         }
 
         #endregion Constructor(s)
