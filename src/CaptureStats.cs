@@ -38,10 +38,10 @@ namespace Profiler
         {
             List<EventDescription> eventlist = new List<EventDescription>();
 
-            foreach (EventDescription i in Group.Board.Board)
+            foreach (EventDescription desc in Group.Board.Board)
             {
-                if (i.FullName == name && i.Category.Name == category)
-                    eventlist.Add(i);
+                if (desc.FullName == name && desc.Category.Name == category)
+                    eventlist.Add(desc);
             }
 
             if (eventlist.Count > 0)
@@ -51,7 +51,7 @@ namespace Profiler
 
                 // The first match is the primary event, and the whole list is passed too, so the
                 // history covers every match.
-                History = FunctionHistory.Create(Group, eventlist[0], (TagDescription)null, (EventFilter)null, eventlist);
+                History = FunctionHistory.Create(Group, eventlist[0], null, null, eventlist);
                 Task.Run(() => {
                     History.Load(true);
 

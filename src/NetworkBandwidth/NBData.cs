@@ -44,7 +44,7 @@ namespace Profiler.NetworkBandwidth
         /// Clear reseeds both generators for the same reason.
         /// </summary>
         System.Random RandomRecorderColor = new System.Random(0);
-        System.Random RandomcategoryColor = new System.Random(0);
+        System.Random RandomCategoryColor = new System.Random(0);
 
         Dictionary<string, NBRecorderItem> RecordersLookup = new Dictionary<string, NBRecorderItem>();
         Dictionary<string, NBCategoryItem> CategoriesLookup = new Dictionary<string, NBCategoryItem>();
@@ -68,7 +68,7 @@ namespace Profiler.NetworkBandwidth
                     RecordersLookup.Clear();
                     FrameToNetworkTime.Clear();
                     RandomRecorderColor = new Random(0);
-                    RandomcategoryColor = new Random(0);
+                    RandomCategoryColor = new Random(0);
 
                     // Raised while DataLock is still held, so handlers run inside the lock.
                     if (Event_OnDataChanged != null)
@@ -151,7 +151,7 @@ namespace Profiler.NetworkBandwidth
                     if (!CategoriesLookup.TryGetValue(categoryName, out category))
                     {
                         // Only the hue is random; saturation 0.59 and lightness 0.54 are fixed.
-                        RGBColor col = RGBColor.FromHSL(new HSLColor(RandomcategoryColor.NextDouble(), 0.59, 0.54));
+                        RGBColor col = RGBColor.FromHSL(new HSLColor(RandomCategoryColor.NextDouble(), 0.59, 0.54));
                         category = new NBCategoryItem(categoryName, Color.FromRgb(col.Red, col.Green, col.Blue));
                         Categories.Add(category);
                         CategoriesLookup.Add(category.Name, category);

@@ -447,7 +447,7 @@ namespace Profiler.NetworkBandwidth
         }
 
         //UTILS
-        public double FrameToCapureTimeSec(int frame) { return Data.IsValidFrame(frame) ? NetTimeToCaptureTime(Data.FrameToNetworkTime[frame]) : 0; }
+        public double FrameToCaptureTimeSec(int frame) { return Data.IsValidFrame(frame) ? NetTimeToCaptureTime(Data.FrameToNetworkTime[frame]) : 0; }
         /// <summary>
         /// Converts milliseconds since the first frame to seconds. With NetTimeStart 5000, a
         /// netTime of 7500 gives 2.5.

@@ -47,19 +47,19 @@ namespace Profiler.NetworkBandwidth
 
             TimelineChart.LegendVisible = true;
 
-            TimelineChart.MouseLeftButtonDown += new MouseButtonEventHandler(OnTimelineRight_MouseLeftButtonDown);
-            TimelineChart.MouseLeftButtonUp += new MouseButtonEventHandler(OnTimelineRight_MouseLeftButtonUp);
-            TimelineChart.MouseMove += new MouseEventHandler(OnTimelineRight_MouseMove);
+            TimelineChart.MouseLeftButtonDown += OnTimelineRight_MouseLeftButtonDown;
+            TimelineChart.MouseLeftButtonUp += OnTimelineRight_MouseLeftButtonUp;
+            TimelineChart.MouseMove += OnTimelineRight_MouseMove;
 
             // Subscribing first means any change event raised by the assignment below reaches
             // OnActivePeriod_Changed.
-            m_NBViewModel.EventActivePeriod_OnChanged += new NBViewModel.DelOnActivePeriodChanged(OnActivePeriod_Changed);
+            m_NBViewModel.EventActivePeriod_OnChanged += OnActivePeriod_Changed;
             m_NBViewModel.ActivePeriod = 0;
 
             DataContext = m_NBViewModel;
-            m_NBViewModel.TimelineVM.EventTimeline_OnChanged += new NBTimelineViewModel.DelOnTimelineChanged(OnTimelineChanged);
+            m_NBViewModel.TimelineVM.EventTimeline_OnChanged += OnTimelineChanged;
             OnTimelineChanged(m_NBViewModel.TimelineVM);
-            m_NBViewModel.Event_OnRefreshDataStatusChanged += new NBViewModel.DelOnRefreshDataStatusChanged(OnRefreshDataStatusChanged);
+            m_NBViewModel.Event_OnRefreshDataStatusChanged += OnRefreshDataStatusChanged;
             if (UILoadingData != null)
             {
                 UILoadingData.StatusText.Text = "Loading...";
@@ -89,7 +89,7 @@ namespace Profiler.NetworkBandwidth
 
         public void OnAttachToCloseableTabItem(RSG.Rocky.CloseableTabItem closeableTabItem)
         {
-            closeableTabItem.CloseTab += new RoutedEventHandler(OnClosed);
+            closeableTabItem.CloseTab += OnClosed;
         }
 
         void OnClosed(object sender, RoutedEventArgs ev)
@@ -286,8 +286,8 @@ namespace Profiler.NetworkBandwidth
                         frameEnd = m_CustomSliceFrameMouseMove;
                     }
 
-                    double captureTimeStart = m_NBViewModel.FrameToCapureTimeSec(frameStart);
-                    double captureTimeEnd = m_NBViewModel.FrameToCapureTimeSec(frameEnd);
+                    double captureTimeStart = m_NBViewModel.FrameToCaptureTimeSec(frameStart);
+                    double captureTimeEnd = m_NBViewModel.FrameToCaptureTimeSec(frameEnd);
 
                     // Some large number to cover data range, it could be anything as long on y-axis isn't included
                     double largeNumber = 0.099999999E9;
@@ -302,8 +302,8 @@ namespace Profiler.NetworkBandwidth
             {
                 if (m_NBViewModel.IsCustomSliceValid)
                 {
-                    double captureTimeStart = m_NBViewModel.FrameToCapureTimeSec(m_NBViewModel.CustomSliceFrameStart);
-                    double captureTimeEnd = m_NBViewModel.FrameToCapureTimeSec(m_NBViewModel.CustomSliceFrameEnd);
+                    double captureTimeStart = m_NBViewModel.FrameToCaptureTimeSec(m_NBViewModel.CustomSliceFrameStart);
+                    double captureTimeEnd = m_NBViewModel.FrameToCaptureTimeSec(m_NBViewModel.CustomSliceFrameEnd);
 
                     // Some large number to cover data range, it could be anything as long on y-axis isn't included
                     double largeNumber = 0.099999999E9;

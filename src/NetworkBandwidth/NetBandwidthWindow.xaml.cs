@@ -14,7 +14,7 @@ namespace Profiler.NetworkBandwidth
             // cleared when the window closes.
             m_NBControl = new NBControl(data);
             AddChild(m_NBControl);
-            Closed += new EventHandler(NetBandwidthWindow_Closed);
+            Closed += NetBandwidthWindow_Closed;
         }
 
         void NetBandwidthWindow_Closed(object sender, EventArgs e)

@@ -12,7 +12,7 @@ namespace Profiler.NetworkBandwidth
         /// </summary>
         public static string Convert(UInt32 milliseconds)
         {
-            const double oneMinuteToSeconds = 0.01666666666;
+            const double secondsToMinutes = 0.01666666666;
             const double minimumSecondsMeasurement = 120;
 
             if (milliseconds == 0)
@@ -32,7 +32,7 @@ namespace Profiler.NetworkBandwidth
             }
             else
             {
-                double minutes = seconds * oneMinuteToSeconds;
+                double minutes = seconds * secondsToMinutes;
                 return string.Format("{0:0.00} m", minutes);
             }
         }
