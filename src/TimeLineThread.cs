@@ -156,8 +156,8 @@ namespace Profiler
         /// The work column lies 8 px right of the scope and is 55 px wide, below the header's
         /// "Work(ms)" label.
         /// </summary>
-        private const double WorkColumnOffset = 8.0;
-        private const double WorkColumnWidth = 55.0;
+        internal const double WorkColumnOffset = 8.0;
+        internal const double WorkColumnWidth = 55.0;
         #endregion
 
         #region Properties

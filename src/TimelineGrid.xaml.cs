@@ -183,7 +183,7 @@ namespace Profiler
             public const double ToolTipDelay = 550.0;
 
             public bool IsDrag { get; set; }
-            public bool IsDragContinuos { get; set; }
+            public bool IsDragContinuous { get; set; }
             public Point PreviousDragPosition { get; set; }
             public Point PreviousMouseMovePosition { get; set; }
             public bool IsSelectingScope { get; set; }
@@ -276,10 +276,10 @@ namespace Profiler
             D3D = Surface.ViewModel;
             // Top-down y matches WPF and the row offsets, so y grows downwards.
             D3D.ProjectionY = ProjectionYType.TopDown;
-            D3D.DeviceReset += new Action(D3D_DeviceReset);
+            D3D.DeviceReset += D3D_DeviceReset;
             InitInputMessages();
 
-            Surface.D3DInitialized += new Action(Surface_D3DInitialized);
+            Surface.D3DInitialized += Surface_D3DInitialized;
 
             if (Surface.ViewModel.D3DManager.Mode == Direct3DManager.IntegrationMode.DirectSurface)
             {
@@ -288,7 +288,7 @@ namespace Profiler
             }
 
             FunctionView.Chart.MinPlotterHeight = 0.1;
-            FunctionView.FunctionChanged += FunctionView_FunctionChanhed;
+            FunctionView.FunctionChanged += FunctionView_FunctionChanged;
             FunctionView.SelectionChanged += FunctionView_SelectionChanged;
 
             GlobalSearch.DescriptionSelected += GlobalSearch_DescriptionSelected;
@@ -351,7 +351,7 @@ namespace Profiler
             FrameInstanceView.LoadInstances(FunctionView.Group, FunctionView.Description, FunctionView.Group.Frames[sample.Index]);
         }
 
-        //desry event
+        //description selected event
         void GlobalSearch_DescriptionSelected(EventDescription desc)
         {
             if (desc != null)
@@ -367,7 +367,7 @@ namespace Profiler
                 FrameInstanceView.SelectedIndex = 0;
             }
         }
-        void FunctionView_FunctionChanhed(FunctionHistory function)
+        void FunctionView_FunctionChanged(FunctionHistory function)
         {
             Properties.DataContext = function;
         }
@@ -421,19 +421,19 @@ namespace Profiler
         //direct3d interaction
         void InitInputMessages()
         {
-            Surface.PreviewMouseWheel += new MouseWheelEventHandler(TimeLineGrid_MouseWheel);
-            Surface.MouseRightButtonUp += new MouseButtonEventHandler(TimeLineGrid_MouseRightButtonUp);
-            Surface.MouseRightButtonDown += new MouseButtonEventHandler(TimeLineGrid_MouseRightButtonDown);
-            Surface.MouseLeftButtonUp += new MouseButtonEventHandler(Surface_MouseLeftButtonUp);
-            Surface.MouseLeftButtonDown += new MouseButtonEventHandler(Surface_MouseLeftButtonDown);
-            Surface.MouseMove += new MouseEventHandler(TimeLineGrid_MouseMove);
-            Surface.MouseLeave += new MouseEventHandler(TimeLineGrid_MouseLeave);
-            PreviewKeyDown += new KeyEventHandler(OnPreviewKeyDown);
+            Surface.PreviewMouseWheel += TimeLineGrid_MouseWheel;
+            Surface.MouseRightButtonUp += TimeLineGrid_MouseRightButtonUp;
+            Surface.MouseRightButtonDown += TimeLineGrid_MouseRightButtonDown;
+            Surface.MouseLeftButtonUp += Surface_MouseLeftButtonUp;
+            Surface.MouseLeftButtonDown += Surface_MouseLeftButtonDown;
+            Surface.MouseMove += TimeLineGrid_MouseMove;
+            Surface.MouseLeave += TimeLineGrid_MouseLeave;
+            PreviewKeyDown += OnPreviewKeyDown;
             ScrollBar.ValueChanged += ScrollBar_ValueChanged;
 
             this.AddHandler(ToolTipEventArgs.ToolTipEvent, new ToolTipEventArgs.ToolTipEventHandler(ToolTip_OnOpen));
             // Application.Current.MainWindow must exist when this control is constructed.
-            Application.Current.MainWindow.LostFocus += new RoutedEventHandler(MainWindow_LostFocus);
+            Application.Current.MainWindow.LostFocus += MainWindow_LostFocus;
         }
 
         /// <summary>
@@ -592,7 +592,7 @@ namespace Profiler
                 Input.PreviousDragPosition = pos;
                 // Set after any move with the right button down. Surface_ContextMenuOpening reads
                 // it so releasing a pan does not pop the menu.
-                Input.IsDragContinuos = true;
+                Input.IsDragContinuous = true;
 
                 UpdateZoom();
                 UpdateScrollBar();
@@ -667,7 +667,7 @@ namespace Profiler
         void TimeLineGrid_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             Input.IsDrag = true;
-            Input.IsDragContinuos = false;
+            Input.IsDragContinuous = false;
             Input.PreviousDragPosition = Surface.ViewModel.MousePosition;
             // OverrideCursor applies application-wide, so StopDrag must clear it on button up and
             // on mouse leave.
@@ -736,7 +736,7 @@ namespace Profiler
             Window.ZoomRange = Window.ZoomRange.Clamp(0.0, 1.0);
             Window.ZoomOrigin = Window.ZoomOrigin.Clamp(0.0, 1.0 - Window.ZoomRange);
 
-            Surface.ViewModel.Refresh(); ;
+            Surface.ViewModel.Refresh();
         }
         void UpdateScrollBar()
         {
@@ -748,14 +748,14 @@ namespace Profiler
             // A small step is half a view; a large step is five views.
             ScrollBar.SmallChange = Window.ZoomRange * 0.5;
             ScrollBar.LargeChange = Window.ZoomRange * 5;
-            Surface.ViewModel.Refresh(); ;
+            Surface.ViewModel.Refresh();
         }
         void AddRow(TimeLineRow row)
         {
             Rows.Add(row);
 
-            row.OnRoutedEvent += new TimeLineRow.RoutedEventDelegate(Row_OnRoutedEvent);
-            row.OnHeightChanged += new TimeLineRow.OnHeightChangedHandler(Row_OnHeightChanged);
+            row.OnRoutedEvent += Row_OnRoutedEvent;
+            row.OnHeightChanged += Row_OnHeightChanged;
         }
         void OnRowSizeChanged()
         {
@@ -790,8 +790,8 @@ namespace Profiler
                 {
                     // A fresh delegate equal in target and method removes the handler added in
                     // AddRow, since delegate removal compares by value.
-                    row.OnRoutedEvent -= new TimeLineRow.RoutedEventDelegate(Row_OnRoutedEvent);
-                    row.OnHeightChanged -= new TimeLineRow.OnHeightChangedHandler(Row_OnHeightChanged);
+                    row.OnRoutedEvent -= Row_OnRoutedEvent;
+                    row.OnHeightChanged -= Row_OnHeightChanged;
                 }
                 Rows.Clear();
                 Header = null;
@@ -950,7 +950,7 @@ namespace Profiler
             return result;
         }
 
-        private class DesciptionPack
+        private class DescriptionPack
         {
             public EventDescription ThreadEvent { get; set; }
         }
@@ -960,7 +960,7 @@ namespace Profiler
 
             public void Load(FrameGroup group)
             {
-                Dictionary<ThreadDescription, DesciptionPack> descriptions = new Dictionary<ThreadDescription, DesciptionPack>();
+                Dictionary<ThreadDescription, DescriptionPack> descriptions = new Dictionary<ThreadDescription, DescriptionPack>();
 
                 foreach (var group_thread in group.Synchronization.Events)
                 {
@@ -968,14 +968,14 @@ namespace Profiler
                     uint id = group_thread.Key;
                     ThreadDescription info = group.Board.FindThread(id);
 
-                    DesciptionPack group_desc = null;
+                    DescriptionPack group_desc = null;
                     if (info != null)
                     {
                         // One EventDescription per ThreadDescription, so all frames of one thread
                         // share it.
                         if (!descriptions.TryGetValue(info, out group_desc))
                         {
-                            group_desc = new DesciptionPack();
+                            group_desc = new DescriptionPack();
                             descriptions.Add(info, group_desc);
 
                             //generate name
@@ -1005,7 +1005,7 @@ namespace Profiler
                     }
                     else
                     {
-                        group_desc = new DesciptionPack() { ThreadEvent = new EventDescription(string.Format("0x{0:X}", id), Colors.Gray) };
+                        group_desc = new DescriptionPack() { ThreadEvent = new EventDescription(string.Format("0x{0:X}", id), Colors.Gray) };
                     }
 
                     //owner
@@ -1070,7 +1070,7 @@ namespace Profiler
                     }
                 }
 
-                //step: sort all event frames
+                //sort all event frames
                 Cores.ForEach(data =>
                 {
                     // Frames are appended thread by thread, not in time order, so each core is
@@ -1243,7 +1243,7 @@ namespace Profiler
                 Rect rect = new Rect(startPixel, 0, widthPixel, heightPixel);
                 // The label box sits 8 px right of the scope and is 55 px wide. The triangle
                 // points from the scope's right edge at mid-header to the box.
-                Rect textRect = new Rect(startPixel + widthPixel + 8, 0, 55, heightPixel);
+                Rect textRect = new Rect(startPixel + widthPixel + TimeLineThread.WorkColumnOffset, 0, TimeLineThread.WorkColumnWidth, heightPixel);
                 // Dims the rows below the header across the scope's width.
                 Rect windowRect = new Rect(startPixel, heightPixel, widthPixel, Window.Height - heightPixel);
                 Color textBackground = Brushes.GetBackgroundColor(0);
@@ -1258,7 +1258,7 @@ namespace Profiler
                 //text
                 string text = string.Format("{0:0.000}ms (click to aggregate)", Window.SelectionScope.Duration);
                 D3D.DrawText(text, Brushes.GetTextColor(), new Point(startPixel, 0), HorizontalAlignment.Center, (int)widthPixel);
-                D3D.DrawText("Work(ms)", Brushes.GetTextColor(), textRect.Location, HorizontalAlignment.Left, 55);
+                D3D.DrawText("Work(ms)", Brushes.GetTextColor(), textRect.Location, HorizontalAlignment.Left, (int)TimeLineThread.WorkColumnWidth);
             }
 
             // The mesh exists only after InitForeground. Freeze refills the existing dynamic mesh
@@ -1376,7 +1376,7 @@ namespace Profiler
                 filter.Type = callType;
                 filter.IsActive = true;
 
-                filter.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(CallstackFilter_OnPropertyChanged);
+                filter.PropertyChanged += CallstackFilter_OnPropertyChanged;
                 CallstackFilters.Add(filter);
             }
 
@@ -1442,12 +1442,12 @@ namespace Profiler
             // With a scope present and no pan in progress, the menu always opens, even if no row
             // supplied a source. Otherwise it is suppressed when nothing is under the mouse or a
             // right-drag pan just ended.
-            if (!Input.IsDragContinuos && Window.SelectionScope != null)
+            if (!Input.IsDragContinuous && Window.SelectionScope != null)
             {
                 return;
             }
 
-            if (source == null || Input.IsDragContinuos)
+            if (source == null || Input.IsDragContinuous)
             {
                 e.Handled = true;
             }
@@ -1470,8 +1470,8 @@ namespace Profiler
         {
             if ( Group != null )
             {
-                NetBandwidthWindow statsFrame = new NetBandwidthWindow(Group.NetBandwidthData);
-                statsFrame.Show();
+                NetBandwidthWindow bandwidthWindow = new NetBandwidthWindow(Group.NetBandwidthData);
+                bandwidthWindow.Show();
             }
         }
 
