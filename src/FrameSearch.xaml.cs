@@ -498,7 +498,7 @@ namespace Profiler
             // The chart's X axis is a frame index, so the marker line is placed at the index of
             // the frame that contains the start of the current range, not at a time value.
             int currentindex = Profiler.Data.FrameUtils.BinarySearchClosestLeftIndex(Group.Frames, Range.Start);
-            (ActiveFrameLine as SimpleLine).Value = currentindex;
+            ActiveFrameLine.Value = currentindex;
 
             Descriptions = descriptions;
             Functions.Clear();

@@ -345,11 +345,11 @@ namespace Profiler
             {
                 // Matches the search text anywhere in the event or category name, ignoring case.
                 // Items that are not EventDescription always pass.
-                view.Filter = game =>
+                view.Filter = item =>
                 {
-                    if (game is EventDescription)
+                    if (item is EventDescription)
                     {
-                        EventDescription desc = (game as EventDescription);
+                        EventDescription desc = (item as EventDescription);
                         if (desc.Name.IndexOf(text, StringComparison.OrdinalIgnoreCase) != -1) return true;
                         if (desc.Category.Name.IndexOf(text, StringComparison.OrdinalIgnoreCase) != -1) return true;
                         

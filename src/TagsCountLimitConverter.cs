@@ -21,11 +21,11 @@ namespace Profiler
 			{
 				IEnumerable<object> collection = (IEnumerable<object>)value;
 				// Lists at or below the limit are returned unchanged, private tags included.
-				if (collection.Count(x => true) > MaxTags)
+				if (collection.Count() > MaxTags)
 				{
 					List<object> newCollection = new List<object>(MaxTags);
 					int count = 0;
-					foreach (object obj in collection)
+					foreach (object item in collection)
 					{
 						// Private tags are skipped without counting. Only items seen after the
 						// list fills up are counted, so N may leave out private entries that came
@@ -34,11 +34,11 @@ namespace Profiler
 						{
 							// Each item must be a TagDescription or a Tag; any other object makes
 							// desc null and throws.
-							TagDescription desc = (obj is TagDescription) ?
-								obj as TagDescription : (obj as Tag).Description;
+							TagDescription desc = (item is TagDescription) ?
+								item as TagDescription : (item as Tag).Description;
 							if (!desc.IsPrivate)
 							{
-								newCollection.Add(obj);
+								newCollection.Add(item);
 							}
 						}
 						else

@@ -303,12 +303,11 @@ namespace Profiler.Controls
 							// search.
 							if ( dc.Callstack == null ) dc.Callstack = thread.Callstacks.Callstacks.BinarySearchTimestamp ( tag.Tick );
 
-							TagDrawcall drawcall = tag as TagDrawcall;
 							// DrawCallFilters was filled in Enum.GetValues order, so indexing it
 							// by (int)DrawType only works if the enum values run 0..N-1 with no
 							// gaps. Types that are not active are dropped here, at load time,
 							// which is why Apply has to reload.
-							if ( DrawCallFilters [ ( int ) drawcall.DrawType ].IsActive ) DrawCalls.Add ( drawcall );
+							if ( DrawCallFilters [ ( int ) dc.DrawType ].IsActive ) DrawCalls.Add ( dc );
 						}
 					} );
 				}
@@ -350,8 +349,8 @@ namespace Profiler.Controls
 			// Ordering by the negated count sorts largest first. The summary groups come before
 			// the single phases. "ALL" has the highest count and, being listed first, also wins
 			// ties, so index 0 is always "ALL RENDER PHASES".
-			ComboEntries.AddRange ( renderPhases.OrderBy ( tag => -tag.DrawCallCount ) );
-			ComboEntries.AddRange ( RenderPhasesDict.Values.OrderBy ( tag => -tag.DrawCallCount ) );
+			ComboEntries.AddRange ( renderPhases.OrderBy ( phase => -phase.DrawCallCount ) );
+			ComboEntries.AddRange ( RenderPhasesDict.Values.OrderBy ( phase => -phase.DrawCallCount ) );
 
 			RenderPhases = new ObservableCollection < RenderPhaseEntry > ( ComboEntries );
 			RenderPhaseSelector.ItemsSource = RenderPhases;
@@ -381,7 +380,7 @@ namespace Profiler.Controls
 				entry.Add ( drawcall );
 			}
 
-			var ordered = EntryDict.Values.OrderBy ( tag => -tag.DrawCallCount );
+			var ordered = EntryDict.Values.OrderBy ( entry => -entry.DrawCallCount );
 			Entries = new ObservableCollection < DrawCallEntry > ( ordered );
 			DrawCallsEntryGrid.ItemsSource = Entries;
 			// This raises DrawCallsEntryGrid_SelectionChanged, which fills the instance grid, its
@@ -389,7 +388,7 @@ namespace Profiler.Controls
 			DrawCallsEntryGrid.SelectedIndex = 0;
 		}
 		//////////////////////////////////////////////////////////////////////////////////////////////////
-		private void ApllyFilters_Click ( object sender, RoutedEventArgs e )
+		private void ApplyFilters_Click ( object sender, RoutedEventArgs e )
 		{
 			FilterModePopup.IsOpen = false;
 			// The popup is closed first, then the whole range is reloaded so the new type filter

@@ -207,7 +207,7 @@ namespace Profiler.Controls
 				}
 
 				result.DataContext = DataContext;
-				result.PreviewMouseDown += new MouseButtonEventHandler(result_PreviewMouseDown);
+				result.PreviewMouseDown += result_PreviewMouseDown;
 				return result;
 			}
 
@@ -560,24 +560,24 @@ namespace Profiler.Controls
 				XYMapping = (x) => x
 			};
 
-			var floatViewSource = new EnumerableDataSource<IMapEntry>(entries);
-			floatViewSource.XYMapping = (x) => x.Position != null ? (Point)x.Position : new Point();
-			floatViewSource.AddMapping(ShapeElementPointMarker.ToolTipTextProperty, x => x.Tooltip);
+			var entriesSource = new EnumerableDataSource<IMapEntry>(entries);
+			entriesSource.XYMapping = (x) => x.Position != null ? (Point)x.Position : new Point();
+			entriesSource.AddMapping(ShapeElementPointMarker.ToolTipTextProperty, x => x.Tooltip);
 			// Weight scales the marker: a weight of 1 gives 30 px and a weight of 0 gives 5 px.
-			floatViewSource.AddMapping(ShapeElementPointMarker.SizeProperty, x => x.Weight * 25 + 5);
-			floatViewSource.AddMapping(FunctionMarker.DataContextProperty, x => x);
+			entriesSource.AddMapping(ShapeElementPointMarker.SizeProperty, x => x.Weight * 25 + 5);
+			entriesSource.AddMapping(FunctionMarker.DataContextProperty, x => x);
 
-			var floatViewSource2 = new EnumerableDataSource<TagVec3>(Tag.FindAll<TagVec3>(frame.Tags, "MP Player"));
-			floatViewSource2.XYMapping = (x) => new Point(x.Value.X, x.Value.Y);
-			floatViewSource2.AddMapping(ShapeElementPointMarker.ToolTipTextProperty, x => x.Name);
-			floatViewSource2.AddMapping(ShapeElementPointMarker.SizeProperty, x => 10d);
+			var playersSource = new EnumerableDataSource<TagVec3>(Tag.FindAll<TagVec3>(frame.Tags, "MP Player"));
+			playersSource.XYMapping = (x) => new Point(x.Value.X, x.Value.Y);
+			playersSource.AddMapping(ShapeElementPointMarker.ToolTipTextProperty, x => x.Name);
+			playersSource.AddMapping(ShapeElementPointMarker.SizeProperty, x => 10d);
 
 			// This runs after CurrentEntries and the cone marker are set, because the split reads
 			// both.
 			UpdateSettings();
 
-			Graph.DataSource = floatViewSource;
-			PlayersGraph.DataSource = floatViewSource2;
+			Graph.DataSource = entriesSource;
+			PlayersGraph.DataSource = playersSource;
 		}
 
 		public void UpdateSettings()

@@ -61,11 +61,11 @@ namespace Profiler.Controls
 
             // The (byte) cast keeps the low 8 bits, so each channel is 0..255.
             Color color = Color.FromRgb((byte)random.Next(), (byte)random.Next(), (byte)random.Next());
-            var designetedLuminance = GetLuminance(color);
+            var designatedLuminance = GetLuminance(color);
             // The product is positive only when both luminances sit on the same side of 0.5.
             // Because the weights sum to 1, inverting maps luminance L to 1 - L. For example, 0.8
             // on a light background becomes 0.2. Exactly 0.5 is left unchanged.
-            if ((backgroundLuminance - 0.5) * (designetedLuminance - 0.5) > 0)
+            if ((backgroundLuminance - 0.5) * (designatedLuminance - 0.5) > 0)
                 color = Color.FromRgb((byte)(255 - color.R), (byte)(255 - color.G), (byte)(255 - color.B));
 
             return color;
