@@ -80,7 +80,7 @@ namespace Profiler
         /// <summary>
         /// Oldest accepted version. With NETWORK_PROTOCOL_VERSION it bounds the range 8..29.
         /// </summary>
-        public const UInt32 SUPPORTED_PROTOCOL_VERSION = 8;
+        public const UInt32 SUPPORTED_PROTOCOL_VERSION = NETWORK_PROTOCOL_VERSION_8;
         /// <summary>
         /// UInt16, unlike the UInt32 version constants.
         /// </summary>

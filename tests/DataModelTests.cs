@@ -93,7 +93,7 @@ namespace Profiler.Tests
             FrameGroup group = frames.CurrentGroup;
 
             Assert.Equal(2, group.Frames.Count);
-            Assert.Equal(new Durable(0L, CaptureBuilder.Ticks(20)).Finish, group.Range.Finish);
+            Assert.Equal(CaptureBuilder.Ticks(20), group.Range.Finish);
             EventFrame first = group.Frames[0];
             Assert.Equal(new[] { "AI" }, first.Categories.Select(e => e.Description.Name));
             Assert.Same(group.Board.Board[2], group.Board.Board[1].Category);
@@ -117,12 +117,12 @@ namespace Profiler.Tests
         {
             FrameCollection frames = new FrameCollection();
             Capture().Responses.ForEach(frames.Add);
-            frames.Add(new DataResponse(0, 99, 29, new byte[] { 1, 2, 3 }));
+            frames.Add(new DataResponse(NetworkProtocol.ROCKY_PROFILER_APPLICATION_ID, 99, NetworkProtocol.NETWORK_PROTOCOL_VERSION, new byte[] { 1, 2, 3 }));
             Assert.Single(frames.Groups);
 
             // A new board after frames is a new capture; so is anything after a NullFrame.
             Capture().Responses.ForEach(frames.Add);
-            frames.Add(new DataResponse(0, (ushort)ResponseType.NullFrame, 29, null));
+            frames.Add(new DataResponse(NetworkProtocol.ROCKY_PROFILER_APPLICATION_ID, (ushort)ResponseType.NullFrame, NetworkProtocol.NETWORK_PROTOCOL_VERSION, null));
             Capture().Responses.Take(2).ToList().ForEach(frames.Add);
             Assert.Equal(3, frames.Groups.Count);
             Assert.Equal(4, frames.Count);

@@ -27,7 +27,7 @@ namespace Profiler.Tests
             data.Clear();
             Assert.Equal(0, changes);
 
-            group.Add(new DataResponse(0, (ushort)ResponseType.NetworkBandwidthPack, 29, new byte[0]));
+            group.Add(new DataResponse(NetworkProtocol.ROCKY_PROFILER_APPLICATION_ID, (ushort)ResponseType.NetworkBandwidthPack, NetworkProtocol.NETWORK_PROTOCOL_VERSION, new byte[0]));
             Assert.Single(data.DataResponses);
             Assert.Equal(0, data.FrameCount);
             Assert.Equal(1, changes);

@@ -58,7 +58,7 @@ namespace Profiler.Data
             Response = response;
             // From version 25 the thread is identified by its 64-bit ID and the index is looked
             // up. Older data carries the index, and the ID comes from the board's thread list.
-            if (response.Version >= 25)
+            if (response.Version >= NetworkProtocol.NETWORK_PROTOCOL_VERSION_25)
             {
                 ThreadID = response.Reader.ReadUInt64();
                 var description = group.Board.FindThread(ThreadID);
@@ -147,13 +147,13 @@ namespace Profiler.Data
             {
                 this.ThreadIndex = threadIndex;
                 ReadTimestamp(response.Reader);
-                if (response.Version >= 16)
+                if (response.Version >= NetworkProtocol.NETWORK_PROTOCOL_VERSION_16)
                 {
                     Mode = response.Reader.ReadUInt32();
                 }
                 else
                 {
-                    Mode = (uint)0x00010; // old presets wont have mode, so make it a cpu sample
+                    Mode = (uint)PROFILER_SAMPLING_MODE.PROFILER_SAMPLING_CPU_SAMPLING; // old presets wont have mode, so make it a cpu sample
                 }
 
                 // Tested in this order, so when several bits are set the earliest match wins:

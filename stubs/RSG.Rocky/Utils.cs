@@ -1,5 +1,5 @@
 // Stand-in for the maker's RSG.Rocky library: requests sent to the running game (warp the player,
-// pick an entity). The game's remote-command link is not part of this rebuild: a request is
+// pick an entity). The game's remote-command link is not included here: a request is
 // written to the application log as the command it would send, and not delivered.
 using System;
 using System.Globalization;
