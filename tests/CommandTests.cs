@@ -15,7 +15,7 @@ namespace Profiler.Tests
     /// (SamplingFrame itself takes CallstackPack.Callstacks, which hold a WPF Color and so do not
     /// load under Mono; its tree is SamplingNode.Build's.)
     /// </summary>
-    public class StartTests
+    public class CommandTests
     {
         [Fact]
         public void SamplingTreeHangsCallersOverCalleesAndCountsTheSamplesThroughEach()
